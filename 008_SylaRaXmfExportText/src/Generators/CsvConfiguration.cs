@@ -1,0 +1,42 @@
+using SylaRa.GenericGui.Entities.Annotations;
+using SylaRa.Xmf.Entities.Export;
+
+namespace SylaRa.Xmf.Export.Text.Generators
+{
+    /// <summary>
+    /// Settings for CsvGenerator, filled from the attribute defaults and shown to the user as
+    /// checkboxes and selects.
+    /// </summary>
+    internal class CsvConfiguration : BaseExportConfiguration
+    {
+        [UserInterfaceType(UserInterfaceTypes.CheckBox)]
+        [DefaultValue(true)]
+        public bool GenerateHeader { get; set; }
+
+        [DefaultValue(true)]
+        [UserInterfaceType(UserInterfaceTypes.CheckBox)]
+        public bool VerticalOrientation { get; set; }
+
+        /// <summary>
+        /// Only the first character is used as the separator, so a longer value is cut to its first
+        /// character.
+        /// </summary>
+        [UserInterfaceType(UserInterfaceTypes.Select)]
+        [DefaultValue("\t")]
+        [SelectOptions("\t;TITLE=Tab character", ",", ";", " ;TITLE=Space character")]
+        public string CellSeparator { get; set; }
+
+        [DefaultValue(".")]
+        [SelectOptions(".", ",")]
+        [UserInterfaceType(UserInterfaceTypes.Select)]
+        public string DecimalSeparator { get; set; }
+
+        /// <summary>
+        /// Empty by default, so numbers carry no group separator unless one is chosen.
+        /// </summary>
+        [UserInterfaceType(UserInterfaceTypes.Select)]
+        [DefaultValue("")]
+        [SelectOptions(",", ".")]
+        public string ThousandsSeparator { get; set; }
+    }
+}
