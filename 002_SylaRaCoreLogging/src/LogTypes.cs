@@ -17,6 +17,7 @@ namespace SylaRa.Core.Logging {
         Command = 1 << 7,
 
         Advanced = 1 << 8,
+        Fatal = 1 << 9,
         /// <summary>
         /// An alias with the same value as Command. It is not a separate bit.
         /// </summary>
@@ -27,6 +28,6 @@ namespace SylaRa.Core.Logging {
         /// Covers every single-bit member. A new kind must be added here to reach devices
         /// registered with the default flags.
         /// </summary>
-        All = Raw | Info | Warning | Error | Exception | ExceptionPrevent | Debug | Command | Advanced
+        All = Raw | Info | Warning | Error | Exception | ExceptionPrevent | Debug | Command | Advanced | Fatal
     }
 }
