@@ -50,8 +50,8 @@ namespace SylaRa.Core.ApplicationFrame
         {
             Properties = new ApplicationProperties(companyName, applicationName);
 
-            CompanyName = String.IsNullOrEmpty(companyName) ? Helper.AsmData.Company : companyName;
-            ApplicationName = String.IsNullOrEmpty(applicationName) ? Helper.AsmData.Title : applicationName;
+            CompanyName = String.IsNullOrEmpty(companyName) ? Extensions.Helper.AsmData.Company : companyName;
+            ApplicationName = String.IsNullOrEmpty(applicationName) ? Extensions.Helper.AsmData.Title : applicationName;
 
             ApplicationInformation = new ApplicationInformation();
             Paths = new ApplicationPaths(CompanyName, ApplicationName);
@@ -65,7 +65,7 @@ namespace SylaRa.Core.ApplicationFrame
             // The stored version is read before it is overwritten, so LastVersion holds the
             // previous run's version, or nothing on a first run. WasUpdated compares against it.
             Properties.LastVersion = Settings.GetString("Version", SettingsScope.User);
-            Settings.SetString("Version", Helper.AsmData.Version, SettingsScope.User);
+            Settings.SetString("Version", Extensions.Helper.AsmData.Version, SettingsScope.User);
         }
 
         #endregion // Constructors
@@ -136,7 +136,7 @@ namespace SylaRa.Core.ApplicationFrame
         {
             // A first run with an empty LastVersion counts as not updated. For example, stored
             // "1.2" against running "1.3" gives true.
-            get => !String.IsNullOrEmpty(Properties.LastVersion) && Properties.LastVersion != Helper.AsmData.Version;
+            get => !String.IsNullOrEmpty(Properties.LastVersion) && Properties.LastVersion != Extensions.Helper.AsmData.Version;
         }
 
         /// <summary>Warning count for the statistics panel</summary>
@@ -247,9 +247,9 @@ namespace SylaRa.Core.ApplicationFrame
             var initMessage = StringExtensions.FormatSafe(
                 "{1} - {2} ({3} UTC){0}" + "Started: {4} ({5} UTC){0}",
                 Environment.NewLine,
-                Helper.AsmData.Title,
-                Helper.AsmData.InformationalVersion,
-                Helper.AsmData.BuildDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
+                Extensions.Helper.AsmData.Title,
+                Extensions.Helper.AsmData.InformationalVersion,
+                Extensions.Helper.AsmData.BuildDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
                 DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
 

@@ -268,7 +268,7 @@ namespace SylaRa.Core.Configuration
         /// Saves all settings
         /// </summary>
         /// <param name="force">if set to <c>true</c> [force].</param>
-        public void SaveSettings(bool force)
+        public void SaveSettings(bool force = false)
         {
             // With force, every permitted scope is written even if Set was never called. Each
             // per-scope save skips scopes without permission.

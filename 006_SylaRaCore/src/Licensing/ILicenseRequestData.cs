@@ -45,8 +45,20 @@ namespace SylaRa.Core.Licensing
         /// <summary>
         /// Type of license request
         /// </summary>
-        LicenseCategory RequestType { get; set; }
+        RequestType RequestType { get; set; }
         #endregion
+    }
+
+    /// <summary>
+    /// Kind of licence request. An activation through the user's account sends its access token
+    /// and no activation code.
+    /// </summary>
+    [Serializable]
+    public enum RequestType
+    {
+        ActivationCode,
+
+        Activate
     }
 
     /// <summary>

@@ -161,7 +161,7 @@ namespace SylaRa.Core.Licensing
         public string LicenseStateString
         {
             get { var fomatter = "R0002LicenseState{0}".FormatInvariant(LicenseState);
-                fomatter = LibResources.Localization.LangCore.ResourceManager.GetString(fomatter) ?? fomatter;
+                fomatter = LangCore.ResourceManager.GetString(fomatter) ?? fomatter;
                 return String.Format(CultureInfo.CurrentUICulture, fomatter, ExpirationDate);
             }
         }
