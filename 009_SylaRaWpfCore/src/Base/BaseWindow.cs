@@ -312,22 +312,22 @@ namespace SylaRa.WpfCore.Base
             var state = WindowState;
             WindowState = WindowState.Normal;
 
-            _model.Core.Settings.SetInteger("WindowState", (int)state, SettingsScope.UserSettings);
-            _model.Core.Settings.SetDouble("WindowLeft", Left, SettingsScope.UserSettings);
-            _model.Core.Settings.SetDouble("WindowTop", Top, SettingsScope.UserSettings);
-            _model.Core.Settings.SetDouble("WindowWidth", ActualWidth, SettingsScope.UserSettings);
-            _model.Core.Settings.SetDouble("WindowHeight", ActualHeight, SettingsScope.UserSettings);
+            _model.Core.Settings.SetInteger("WindowState", (int)state, SettingsScope.User);
+            _model.Core.Settings.SetDouble("WindowLeft", Left, SettingsScope.User);
+            _model.Core.Settings.SetDouble("WindowTop", Top, SettingsScope.User);
+            _model.Core.Settings.SetDouble("WindowWidth", ActualWidth, SettingsScope.User);
+            _model.Core.Settings.SetDouble("WindowHeight", ActualHeight, SettingsScope.User);
         }
 
         // Apply window settings
         private void ApplySettings()
         {
             var settings = _model.Core.Settings;
-            var x = settings.GetDouble("WindowLeft", SettingsScope.UserSettings);
-            var y = settings.GetDouble("WindowTop", SettingsScope.UserSettings);
-            var width = settings.GetDouble("WindowWidth", SettingsScope.UserSettings);
-            var height = settings.GetDouble("WindowHeight", SettingsScope.UserSettings);
-            var windowState = settings.GetInteger("WindowState", SettingsScope.UserSettings);
+            var x = settings.GetDouble("WindowLeft", SettingsScope.User);
+            var y = settings.GetDouble("WindowTop", SettingsScope.User);
+            var width = settings.GetDouble("WindowWidth", SettingsScope.User);
+            var height = settings.GetDouble("WindowHeight", SettingsScope.User);
+            var windowState = settings.GetInteger("WindowState", SettingsScope.User);
 
             // The screen is chosen from the raw saved values, before any clamping.
             var screenBounds = GetScreenBounds(x, y, width, height);

@@ -122,7 +122,7 @@ namespace SylaRa.WpfCore.Base
             {
                 var page = oldItem.Content as IPageControl;
                 if (page != null)
-                    page.Destroy(DestroyReason.NewPage, _pageModel.ActivePage);
+                    page.Destroy(DestroyReason.PageChange, _pageModel.ActivePage);
 
                 var disposable = oldItem.Content as IDisposable;
                 if (disposable != null)

@@ -10,6 +10,7 @@ using System.Windows.Markup;
 using System.Windows.Xps;
 using SylaRa.Core.Commands;
 using SylaRa.Core.Extensions;
+using Helper = SylaRa.Core.Extensions.Helper;
 using SylaRa.Core.Models;
 using SylaRa.WpfCore.Pages;
 

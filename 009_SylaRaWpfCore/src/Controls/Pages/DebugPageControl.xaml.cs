@@ -3,6 +3,7 @@ using System.Windows.Input;
 
 using SylaRa.Core.Extensions;
 using SylaRa.Core.Extensions.Helper;
+using SylaRa.Core.Helper;
 using SylaRa.Core.Logging;
 using SylaRa.Core.Models;
 using SylaRa.WpfCore.Pages;

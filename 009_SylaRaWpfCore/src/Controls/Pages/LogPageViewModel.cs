@@ -39,7 +39,7 @@ namespace SylaRa.WpfCore.Controls.Pages {
 
                 _pageMangerModel.Core.Settings.SetBoolean("AdvancedLogging",
                                                           value,
-                                                          SettingsScope.PerUser);
+                                                          SettingsScope.User);
 
                 // Raised last, so bindings read the already updated Log value.
                 OnPropertyChanged("AdvancedLogging");
