@@ -494,7 +494,7 @@ namespace SylaRa.Xmf.GuiLib.Controls
                     Grid.SetColumn(measurementName, 1);
                     grid.Children.Add(measurementName);
 
-                    if (value.CompareOption != CompareOption.None)
+                    if (value.CompareOption != CompareOption.NoCompare)
                     {
                         VectorImage showGraphIcon = CreateVectorImage(0, "appbar_graph_line", _measureActionIconSize,
                             new DelegateCommand(context => _viewModel.CompareGraphCommand.Execute(value)));
@@ -652,7 +652,7 @@ namespace SylaRa.Xmf.GuiLib.Controls
             IMeasurementValue compareValue = compareItem.Values.FirstOrDefault(val => val.Name == value.Name);
             // Arrows appear only when the reference has a value with the same name and the value
             // is comparable against it.
-            if (value.CompareOption == CompareOption.None || compareValue == null)
+            if (value.CompareOption == CompareOption.NoCompare || compareValue == null)
                 return null;
 
             IComparable first = compareValue.Value as IComparable;
@@ -669,17 +669,17 @@ namespace SylaRa.Xmf.GuiLib.Controls
             };
 
             // Up or down is measured against the reference. Green means the change went the
-            // desired way: a rise is green only for CompareOption.Lower, and a fall only for
-            // CompareOption.Higher.
+            // desired way: a rise is green only for CompareOption.LessIsBetter, and a fall only for
+            // CompareOption.GreaterIsBetter.
             if (second.CompareTo(first) > 0)
             {
                 imgCompare.ResourceName = "appbar_arrow_up";
-                imgCompare.Fill = value.CompareOption == CompareOption.Lower ? Brushes.Green : Brushes.DarkRed;
+                imgCompare.Fill = value.CompareOption == CompareOption.LessIsBetter ? Brushes.Green : Brushes.DarkRed;
             }
             else if (second.CompareTo(first) < 0)
             {
                 imgCompare.ResourceName = "appbar_arrow_down";
-                imgCompare.Fill = value.CompareOption == CompareOption.Higher ? Brushes.Green : Brushes.DarkRed;
+                imgCompare.Fill = value.CompareOption == CompareOption.GreaterIsBetter ? Brushes.Green : Brushes.DarkRed;
             }
             else
             {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using SylaRa.Core.Models;
-using SylaRa.GenericGui.Controls;
 using SylaRa.Xmf.Entities;
 using SylaRa.Xmf.GuiLib.Pages.MeasurePages;
 using SylaRa.Xmf.MainLib.Measurement;

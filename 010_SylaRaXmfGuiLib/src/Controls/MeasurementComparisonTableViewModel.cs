@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using SylaRa.Core.Commands;
 using SylaRa.Core.Extensions;
+using Helper = SylaRa.Core.Extensions.Helper;
 using SylaRa.Core.Models;
 using SylaRa.Xmf.Entities;
 using SylaRa.Xmf.GuiLib.Pages.MeasurePages;

@@ -37,7 +37,7 @@ namespace SylaRa.Xmf.GuiLib.GuiCore
         /// A null model is ignored. Otherwise the model is destroyed and the cache entry for its
         /// runtime type is dropped, so the next CreateModelInstance call builds a new one.
         /// </summary>
-        public void DestroyModel(BaseModel model, DestroyReason reason, string details)
+        public void DestroyModel(NotifyBaseModel model, DestroyReason reason, string details)
         {
             if (model == null)
             {

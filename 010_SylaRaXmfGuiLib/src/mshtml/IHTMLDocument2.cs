@@ -10,6 +10,7 @@ namespace mshtml
 	/// to an HTML stream, as well as methods to open and close the stream.
 	/// </summary>
 	[ComImport, System.Runtime.InteropServices.Guid("332C4425-26CB-11D0-B483-00C04FD90119"), TypeIdentifier]
+	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	public interface IHTMLDocument2 : IHTMLDocument
 	{
 		/// <summary>

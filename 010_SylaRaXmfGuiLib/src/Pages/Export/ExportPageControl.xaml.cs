@@ -7,6 +7,7 @@ using SylaRa.Core.Configuration;
 using SylaRa.Core.Exceptions;
 using SylaRa.Core.Extensions;
 using SylaRa.Core.Helper;
+using Helper = SylaRa.Core.Extensions.Helper;
 using SylaRa.Core.Logging;
 using SylaRa.Core.Models;
 using SylaRa.Xmf.Entities;
@@ -18,8 +19,6 @@ using SylaRa.Xmf.MainLib;
 using SylaRa.WpfCore.Dialogs;
 using SylaRa.WpfCore.Pages;
 using SylaRa.WpfCore.SpeechControl;
-using CyanExtensions.SylaRae;
-using CyanExtensions.SylaRae.Literals;
 using Microsoft.Win32;
 
 namespace SylaRa.Xmf.GuiLib.Pages.Export

@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using SylaRa.Core.Models;
 using SylaRa.Xmf.GuiLib.GuiCore;
-using SylaRa.WpfCore.ListBox;
 using SylaRa.WpfCore.Pages;
 
 namespace SylaRa.Xmf.GuiLib.Pages.Import

@@ -8,7 +8,6 @@ using SylaRa.Xmf.GuiLib.GuiCore;
 using SylaRa.Xmf.MainLib;
 using SylaRa.Xmf.MainLib.Measurement;
 using SylaRa.WpfCore.Pages;
-using CyanExtensions.SylaRae;
 
 namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
 {
@@ -150,18 +149,15 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
         }
         public bool WorkingAnimationActive
         {
-            get { return (MeasureModel.MeasurementState == MeasurementState.Started
-                        || MeasureModel.MeasurementState == MeasurementState.Prepared
-                        || MeasureModel.MeasurementState == MeasurementState.Measuring
-                        || MeasureModel.MeasurementState == MeasurementState.MeasureScanCardId
-                        || MeasureModel.MeasurementState == MeasurementState.MeasureScrewThreadDetails
-                        || MeasureModel.MeasurementState == MeasurementState.MeasureMapping); }
+            get { return (MeasureModel.MeasurementState == MeasurementState.Initializing
+                        || MeasureModel.MeasurementState == MeasurementState.Monitoring
+                        || MeasureModel.MeasurementState == MeasurementState.Measuring); }
         }
         public int ActiveTabIndex
         {
             // Tab 0 covers only the start and prepare states; every other state, including
             // finished or failed, shows tab 1.
-            get { return (MeasureModel.MeasurementState == MeasurementState.Started || MeasureModel.MeasurementState == MeasurementState.Prepared) ? 0 : 1;  }
+            get { return (MeasureModel.MeasurementState == MeasurementState.Initializing || MeasureModel.MeasurementState == MeasurementState.Monitoring) ? 0 : 1;  }
         }
         #endregion // Properties
 

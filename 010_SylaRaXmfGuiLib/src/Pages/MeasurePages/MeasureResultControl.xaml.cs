@@ -15,7 +15,6 @@ using SylaRa.Xmf.Entities;
 using SylaRa.Xmf.Entities.Export;
 using SylaRa.Xmf.Export.Text;
 using SylaRa.Xmf.GuiLib.GuiCore;
-using SylaRa.Xmf.GuiLib.ViewModels;
 using OxyPlot;
 using mshtml;
 

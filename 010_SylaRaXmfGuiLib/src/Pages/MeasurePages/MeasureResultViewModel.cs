@@ -16,8 +16,11 @@ using SylaRa.Xmf.MainLib;
 using SylaRa.Xmf.MainLib.Measurement;
 using OxyPlot;
 using OxyPlot.Axes;
+using OxyPlot.Legends;
 using OxyPlot.Series;
 using LineSeries = OxyPlot.Series.LineSeries;
+using ColumnSeries = OxyPlot.Series.BarSeries;
+using ColumnItem = OxyPlot.Series.BarItem;
 
 namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
 {
@@ -63,10 +66,10 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       {
         _smoothSeries = value;
         foreach (var lineSeries in PlotModel.Series.OfType<LineSeries>())
-          lineSeries.Smooth = _smoothSeries;
+          lineSeries.InterpolationAlgorithm = _smoothSeries ? InterpolationAlgorithms.CanonicalSpline : null;
         // false redraws without re-reading point data, because only appearance changed. The Show*
         // methods pass true after replacing the series.
-        PlotModel.RefreshPlot(false);
+        PlotModel.InvalidatePlot(false);
       }
     }
 
@@ -82,7 +85,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
         _showMarkers = value;
         foreach (var line in PlotModel.Series.OfType<LineSeries>())
           line.MarkerType = (_showMarkers ? MarkerType.Circle : MarkerType.None);
-        PlotModel.RefreshPlot(false);
+        PlotModel.InvalidatePlot(false);
       }
     }
 
@@ -93,7 +96,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       {
         _showLegend = value;
         PlotModel.IsLegendVisible = _showLegend;
-        PlotModel.RefreshPlot(false);
+        PlotModel.InvalidatePlot(false);
       }
     }
 
@@ -105,19 +108,19 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       ParentModel = model;
       ResultModel = ParentModel.MeasurementResultModel;
       MeasureModel = ParentModel.MeasureModel;
-      Core.Settings.SetBoolean("ExtendedView", true, SettingsScope.Session);
+      Core.Settings.SetBoolean("ExtendedView", true, SettingsScope.User);
       ResultModel.MeasurementItemDeleted += MeasurementItemDeleted;
 
       Log.Advanced("Creating MeasureResultViewModel with {0} available measurements...".FormatInvariant(ResultModel.MeasurementItems.Count));
-      PlotModel = new PlotModel
+      PlotModel = new PlotModel {IsLegendVisible = _showLegend};
+      PlotModel.Legends.Add(new Legend
       {
         LegendPlacement = LegendPlacement.Outside,
         LegendPosition = LegendPosition.LeftTop,
         LegendMargin = 0,
         LegendBackground = OxyColor.FromAColor(200, OxyColors.White),
-        LegendBorder = OxyColors.Black,
-        IsLegendVisible = _showLegend
-      };
+        LegendBorder = OxyColors.Black
+      });
 
       // Assigned to the field, not the property, because the setter would iterate and refresh a
       // plot that has no series yet. The first chart is therefore drawn smoothed.
@@ -216,7 +219,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
         return;
 
       PlotModel.Series.Remove(split);
-      PlotModel.RefreshPlot(true);
+      PlotModel.InvalidatePlot(true);
     }
 
     private void TableViewModelOnMeasurementRenamed(object sender, IMeasurementItem measurementItem)
@@ -228,7 +231,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       // the item.
       renamedSeries.Title = CreateSeriesTitle(measurementItem, measurementItem.Series.First());
 
-      PlotModel.RefreshPlot(false);
+      PlotModel.InvalidatePlot(false);
     }
 
     private void ExecuteRemoveAllCommand(object context)
@@ -311,7 +314,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
           var lineSeries = new StairStepSeries
           {
             StrokeThickness = size,
-            Smooth = _smoothSeries,
+            InterpolationAlgorithm = _smoothSeries ? InterpolationAlgorithms.CanonicalSpline : null,
             MarkerType = (_showMarkers ? MarkerType.Circle : MarkerType.None),
             CanTrackerInterpolatePoints = false,
             Title = CreateSeriesTitle(measureResultItem, series)
@@ -332,7 +335,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
 
       }
 
-      PlotModel.RefreshPlot(true);
+      PlotModel.InvalidatePlot(true);
     }
 
     private void ShowStemSeries()
@@ -368,7 +371,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
           PlotModel.Series.Add(stemSeries);
         }
       }
-      PlotModel.RefreshPlot(true);
+      PlotModel.InvalidatePlot(true);
     }
 
 
@@ -400,7 +403,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       PlotModel.Axes.Clear();
       // One colour axis maps Y values to colours. Values beyond its range use HighColor or
       // LowColor.
-      PlotModel.Axes.Add(new ColorAxis
+      PlotModel.Axes.Add(new LinearColorAxis
       {
         Position = AxisPosition.Left,
         Palette = OxyPalettes.Jet(500),
@@ -457,7 +460,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
         }
       }
 
-      PlotModel.RefreshPlot(true);
+      PlotModel.InvalidatePlot(true);
     }
 
     /// <summary>
@@ -482,7 +485,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       {
         masterLineSeries = new LineSeries
         {
-          Smooth = _smoothSeries,
+          InterpolationAlgorithm = _smoothSeries ? InterpolationAlgorithms.CanonicalSpline : null,
           MarkerType = (_showMarkers ? MarkerType.Circle : MarkerType.None),
           CanTrackerInterpolatePoints = false,
           Title = valueName
@@ -501,7 +504,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
             var line = new LineSeries
             {
               StrokeThickness = size,
-              Smooth = _smoothSeries,
+              InterpolationAlgorithm = _smoothSeries ? InterpolationAlgorithms.CanonicalSpline : null,
               MarkerType = (_showMarkers ? MarkerType.Circle : MarkerType.None),
               CanTrackerInterpolatePoints = false,
               Title = CreateSeriesTitle(resultItem, series)
@@ -527,16 +530,11 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
 
         // Parsed with the invariant culture, so the string "1.5" reads as one and a half in any UI
         // culture.
-        var scatterPoint = new ScatterPoint(position, Convert.ToDouble(value.Value, CultureInfo.InvariantCulture))
-        {
-          Tag = resultItem.Name
-        };
-
-        masterLineSeries.Points.Add(scatterPoint);
+        masterLineSeries.Points.Add(new DataPoint(position, Convert.ToDouble(value.Value, CultureInfo.InvariantCulture)));
         position++;
       }
 
-      PlotModel.RefreshPlot(true);
+      PlotModel.InvalidatePlot(true);
     }
 
     private void ShowColumnSeries(string valueName = null)
@@ -565,8 +563,10 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       PlotModel.Series.Clear();
       PlotModel.Axes.Clear();
 
-      var categoryAxis = new CategoryAxis(AxisPosition.Bottom, null) {GapWidth = 1.2};
+      // Bars stand upright when the category axis lies at the bottom and the series name it as their Y axis.
+      var categoryAxis = new CategoryAxis {Position = AxisPosition.Bottom, Key = "Category", GapWidth = 1.2};
       PlotModel.Axes.Add(categoryAxis);
+      PlotModel.Axes.Add(new LinearAxis {Position = AxisPosition.Left, Key = "Value"});
 
       ColumnSeries masterSeries;
       if (!useAllSeriesPoints)
@@ -575,7 +575,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
         // series e by index, so this order must match.
         foreach (var name in RowGraphValueNames)
         {
-          var columnSeries = new ColumnSeries {Title = name};
+          var columnSeries = new ColumnSeries {Title = name, XAxisKey = "Value", YAxisKey = "Category"};
           masterSeries = columnSeries;
           PlotModel.Series.Add(masterSeries);
         }
@@ -618,7 +618,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       }
 
 
-      PlotModel.RefreshPlot(true);
+      PlotModel.InvalidatePlot(true);
     }
 
     /// <summary>

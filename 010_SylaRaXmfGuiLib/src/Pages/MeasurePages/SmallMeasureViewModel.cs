@@ -23,13 +23,13 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
 			_measureModel.PropertyChanged += MeasureModelPropertyChanged;
 		}
 
-		public bool WorkingAnimationActive => _measureModel.MeasurementState == MeasurementState.StartingUp ||
-		                                      _measureModel.MeasurementState == MeasurementState.TurningOff ||
-		                                      _measureModel.MeasurementState == MeasurementState.PreCheckW8ing ||
+		public bool WorkingAnimationActive => _measureModel.MeasurementState == MeasurementState.Initializing ||
+		                                      _measureModel.MeasurementState == MeasurementState.ScanningDevices ||
+		                                      _measureModel.MeasurementState == MeasurementState.AttachingDevices ||
 		                                      _measureModel.MeasurementState == MeasurementState.Measuring ||
-		                                      _measureModel.MeasurementState == MeasurementState.MeasureStopping ||
-		                                      _measureModel.MeasurementState == MeasurementState.MeasureCompleting ||
-		                                      _measureModel.MeasurementState == MeasurementState.Calculating;
+		                                      _measureModel.MeasurementState == MeasurementState.Canceling ||
+		                                      _measureModel.MeasurementState == MeasurementState.Finishing ||
+		                                      _measureModel.MeasurementState == MeasurementState.Processing;
 
 		/// <summary>
 		/// The resource key is built from the enum name, so every MeasurementState value needs a
