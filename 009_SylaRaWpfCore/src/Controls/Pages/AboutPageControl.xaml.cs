@@ -30,6 +30,22 @@ namespace SylaRa.WpfCore.Controls.Pages
             // PrintCommand is assigned before InitializeComponent because the property raises no
             // change notification, and the Print button's binding reads it only once.
             InitializeComponent();
+
+            // Until the terms are accepted, GoHome leads here: this is where they are accepted.
+            if (!model.Core.LegalTermsModel.IsLegalAccepted)
+                TermsPanel.Visibility = Visibility.Visible;
+        }
+
+        private void AcceptTermsClick(object sender, RoutedEventArgs e)
+        {
+            Model.Core.LegalTermsModel.AcceptTerms();
+            Model.Core.Commands["Core.Models.PageModel.GoHome"].Execute(true);
+        }
+
+        private void RejectTermsClick(object sender, RoutedEventArgs e)
+        {
+            Model.Core.LegalTermsModel.RejectTerms();
+            Application.Current.Shutdown();
         }
 
         private void ExecutePrintCommand(object context)
