@@ -5,7 +5,6 @@ using SylaRa.Core.Extensions;
 using SylaRa.Core.Licensing;
 using SylaRa.Core.Localization;
 using SylaRa.Core.Models;
-using SylaRa.Core.Windows.AppBarComponents.ApplicationMenu.Models.AppMenuItems;
 using SylaRa.Xmf.MainLib.Configuration;
 using SylaRa.Xmf.MainLib.Core;
 using SylaRa.Xmf.MainLib.Environment;
@@ -21,6 +20,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using AppCore = SylaRa.Core.ApplicationFrame.ApplicationCore;
+using Logging = SylaRa.Core.Logging;
 
 namespace SylaRa.Xmf.MainLib
 {
@@ -111,7 +111,7 @@ namespace SylaRa.Xmf.MainLib
 				return "DeviceSelect";
 			}
 
-			return this.Core.Settings.GetBoolean("ExtendedView", SettingsScope.Device) ? "MeasureResult" : "SmartResult";
+			return this.Core.Settings.GetBoolean("ExtendedView", SettingsScope.User) ? "MeasureResult" : "SmartResult";
 		}
 
 		private void OnDataReceived(object sender, MeasurementEventArgs measurementEventArgs)
@@ -188,11 +188,11 @@ namespace SylaRa.Xmf.MainLib
 			}
 
 			Dictionary<string, string> authority = this.Core.License.GetAuthorityData();
-			string productName = authority.TryGetValue("Product");
+			string productName = authority?.TryGetValue("Product");
 
 			if (!File.Exists(this.Core.Paths.AuthorityFile))
 			{
-				this.Core.License.LicenseState = LicenseState.Error;
+				this.Core.License.LicenseState = LicenseState.AuthorityFileMissing;
 				Logging.Log.Error(Logging.ErrorCodes.Get("E6H97VY"), this.Core.ApplicationName);
 				return;
 			}
@@ -203,7 +203,7 @@ namespace SylaRa.Xmf.MainLib
 			if (!File.Exists(licenseFile))
 			{
 				this.Core.License.LicenseFileExists = false;
-				this.Core.License.LicenseState = LicenseState.NoLicense;
+				this.Core.License.LicenseState = LicenseState.NotFound;
 				Logging.Log.Info("License file {0} not found.".FormatInvariant(licenseFile));
 				return;
 			}
@@ -214,7 +214,7 @@ namespace SylaRa.Xmf.MainLib
 
 			if (string.IsNullOrEmpty(authorityName))
 			{
-				this.Core.License.LicenseState = LicenseState.InvalidLicense;
+				this.Core.License.LicenseState = LicenseState.UnknownAuthority;
 				Logging.Log.Warning("Authority for license file could not be found");
 				return;
 			}
@@ -223,7 +223,7 @@ namespace SylaRa.Xmf.MainLib
 
 			if (string.IsNullOrEmpty(publicKey))
 			{
-				this.Core.License.LicenseState = LicenseState.InvalidLicense;
+				this.Core.License.LicenseState = LicenseState.UnknownAuthority;
 				Logging.Log.Warning("Authority '{0}' is invalid".FormatInvariant(authorityName));
 				return;
 			}
@@ -242,13 +242,13 @@ namespace SylaRa.Xmf.MainLib
 			}
 			catch (LicenseFileNotFoundException)
 			{
-				this.Core.License.LicenseState = LicenseState.NoLicense;
+				this.Core.License.LicenseState = LicenseState.NotFound;
 				Logging.Log.Warning("No license file found");
 				return;
 			}
 			catch (LicenseNotFoundException)
 			{
-				this.Core.License.LicenseState = LicenseState.ValidationFailed;
+				this.Core.License.LicenseState = LicenseState.Invalid;
 				Logging.Log.Warning("Unable to validate existing license file");
 				return;
 			}
@@ -261,20 +261,20 @@ namespace SylaRa.Xmf.MainLib
 				{
 					this.ApplyLicenseInformation();
 				}
-				this.Core.License.LicenseState = LicenseState.LicenseExpired;
+				this.Core.License.LicenseState = LicenseState.Expired;
 				Logging.Log.Warning(this._licenseValidator != null ? "License expired at {0}".FormatInvariant(this._licenseValidator.ExpirationDate) : "License expired at an unknown date");
 				return;
 			}
 			catch (RhinoLicensingException ex)
 			{
-				this.Core.License.LicenseState = LicenseState.ValidationFailed;
+				this.Core.License.LicenseState = LicenseState.Invalid;
 				Logging.Log.Warning("License error - {0}: {1}".FormatInvariant(ex.GetType(), ex.Message));
 				return;
 			}
 
 			if (this._licenseValidator == null)
 			{
-				this.Core.License.LicenseState = LicenseState.ValidationFailed;
+				this.Core.License.LicenseState = LicenseState.Invalid;
 				Logging.Log.Warning("The license validator is null");
 				return;
 			}
@@ -288,14 +288,14 @@ namespace SylaRa.Xmf.MainLib
 				return;
 			}
 
-			this.Core.License.LicenseState = LicenseState.Licensed;
+			this.Core.License.LicenseState = LicenseState.Valid;
 		}
 
 		private bool LoadSimpleLicense()
 		{
 			if (!File.Exists(this.Core.Paths.SimpleLicenseFile))
 			{
-				this.Core.License.LicenseState = LicenseState.NoLicense;
+				this.Core.License.LicenseState = LicenseState.NotFound;
 				return false;
 			}
 
@@ -303,7 +303,7 @@ namespace SylaRa.Xmf.MainLib
 
 			if (string.IsNullOrWhiteSpace(simpleLicense))
 			{
-				this.Core.License.LicenseState = LicenseState.NoLicense;
+				this.Core.License.LicenseState = LicenseState.NotFound;
 				return false;
 			}
 
@@ -335,7 +335,7 @@ namespace SylaRa.Xmf.MainLib
 
 			if (macId != localId)
 			{
-				this.Core.License.LicenseState = LicenseState.InvalidMachine;
+				this.Core.License.LicenseState = LicenseState.WrongMachine;
 				Logging.Log.Warning("License is not for this machine. Provided machine id: {0}, this machine id: {1}".FormatInvariant(macId, localId));
 
 				return false;
@@ -380,21 +380,21 @@ namespace SylaRa.Xmf.MainLib
 		private LicenseState ValidateLicenseFile(string fileName)
 		{
 			Dictionary<string, string> authority = this.Core.License.GetAuthorityData();
-			string productName = authority.TryGetValue("Product");
+			string productName = authority?.TryGetValue("Product");
 
 			string authorityName = GetAuthorityFromLicenseFile(fileName);
 
 			// Authority not found.
 			if (string.IsNullOrEmpty(authorityName))
 			{
-				return LicenseState.InvalidLicense;
+				return LicenseState.UnknownAuthority;
 			}
 
 			string publicKey = KeyProvider.GetSignature("LicenseKey_{0}".FormatInvariant(authorityName), authorityName, productName);
 
 			if (string.IsNullOrEmpty(publicKey))
 			{
-				return LicenseState.InvalidLicense;
+				return LicenseState.UnknownAuthority;
 			}
 
 			// A separate validator is used here, so checking a file does not replace or subscribe
@@ -404,11 +404,11 @@ namespace SylaRa.Xmf.MainLib
 			try
 			{
 				licValidator.AssertValidLicense();
-				return LicenseState.Licensed;
+				return LicenseState.Valid;
 			}
 			catch (RhinoLicensingException)
 			{
-				return LicenseState.ValidationFailed;
+				return LicenseState.Invalid;
 			}
 		}
 
@@ -438,9 +438,9 @@ namespace SylaRa.Xmf.MainLib
 			return license;
 		}
 
-		private void ValidatorLicenseInvalidated(object sender, InvalidationType invalidationType)
+		private void ValidatorLicenseInvalidated(InvalidationType invalidationType)
 		{
-			this.Core.License.LicenseState = LicenseState.LicenseExpired;
+			this.Core.License.LicenseState = LicenseState.Expired;
 			// The state is set at once. The page change is queued because the validator may raise
 			// this event from a non-UI thread.
 			System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>

@@ -41,8 +41,8 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
             {
                 Name = "Name",
                 Value = null,
-                Significance = MeasurementValueSignificance.High,
-                CompareOption = CompareOption.Equal,
+                Significance = MeasurementValueSignificance.Important,
+                CompareOption = CompareOption.NoCompare,
                 Statistics = false
             });
 
@@ -50,14 +50,14 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
             {
                 Name = "Device",
                 Value = deviceName,
-                Significance = MeasurementValueSignificance.Low,
-                CompareOption = CompareOption.Equal,
+                Significance = MeasurementValueSignificance.Unimportant,
+                CompareOption = CompareOption.NoCompare,
                 Statistics = false
             });
 
             // Empty lines are dropped, so blank lines never shift the position-based field mapping
             // in ReadLines.
-            var lines = data.Split(new[] { "\r\n", "\n", Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            var lines = data.Split(new[] { "\r\n", "\n", System.Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
             var newSeries = new MeasurementSeries
             {
@@ -170,7 +170,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                         {
                             Name = "DeviceDate",
                             Value = line,
-                            CompareOption = CompareOption.Equal
+                            CompareOption = CompareOption.NoCompare
                         });
                         break;
 
@@ -179,7 +179,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                         {
                             Name = "DeviceTime",
                             Value = line,
-                            CompareOption = CompareOption.Equal
+                            CompareOption = CompareOption.NoCompare
                         });
                         break;
 
@@ -205,7 +205,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                             Name = deviceType == DeviceType.JalsavoIq ? "20°" : "60°",
                             Value = angleValue,
                             DisplayValue = angleValue.ToString("F2", CultureInfo.CurrentCulture),
-                            Significance = MeasurementValueSignificance.High,
+                            Significance = MeasurementValueSignificance.Important,
                             Statistics = true
                         });
 
@@ -221,7 +221,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                             Name = "60°",
                             Value = angleValue,
                             DisplayValue = angleValue.ToString("F2", CultureInfo.CurrentCulture),
-                            Significance = MeasurementValueSignificance.High,
+                            Significance = MeasurementValueSignificance.Important,
                             Statistics = true
                         });
                         break;
@@ -235,7 +235,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                             Name = "85°",
                             Value = angleValue,
                             DisplayValue = angleValue.ToString("F2", CultureInfo.CurrentCulture),
-                            Significance = MeasurementValueSignificance.High,
+                            Significance = MeasurementValueSignificance.Important,
                             Statistics = true
                         });
                         break;
@@ -246,7 +246,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                             Name = "Haze",
                             Value = angleValue,
                             DisplayValue = angleValue.ToString("F2", CultureInfo.CurrentCulture),
-                            Significance = MeasurementValueSignificance.High,
+                            Significance = MeasurementValueSignificance.Important,
                             Statistics = true
                         });
                         break;
@@ -257,7 +257,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                             Name = "LogHaze",
                             Value = angleValue,
                             DisplayValue = angleValue.ToString("F2", CultureInfo.CurrentCulture),
-                            Significance = MeasurementValueSignificance.High,
+                            Significance = MeasurementValueSignificance.Important,
                             Statistics = true
                         });
                         break;
@@ -268,7 +268,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                             Name = deviceType == DeviceType.JalsavoIq ? "RIQ" : "RSPEC",
                             Value = angleValue,
                             DisplayValue = angleValue.ToString("F2", CultureInfo.CurrentCulture),
-                            Significance = MeasurementValueSignificance.High,
+                            Significance = MeasurementValueSignificance.Important,
                             Statistics = true
                         });
                         break;
@@ -279,7 +279,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                             Name = deviceType == DeviceType.JalsavoIq ? "RSPEC" : "RIQ",
                             Value = angleValue,
                             DisplayValue = angleValue.ToString("F2", CultureInfo.CurrentCulture),
-                            Significance = MeasurementValueSignificance.High,
+                            Significance = MeasurementValueSignificance.Important,
                             Statistics = true
                         });
                         break;
@@ -305,9 +305,9 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                         item.Values.Add(new MeasurementValue
                         {
                             Name = "Calibrated",
-                            Significance = MeasurementValueSignificance.Low,
+                            Significance = MeasurementValueSignificance.Unimportant,
                             Value = line,
-                            CompareOption = CompareOption.Equal
+                            CompareOption = CompareOption.NoCompare
                         });
                         break;
 
@@ -315,9 +315,9 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                         item.Values.Add(new MeasurementValue
                         {
                             Name = "Serviced",
-                            Significance = MeasurementValueSignificance.Low,
+                            Significance = MeasurementValueSignificance.Unimportant,
                             Value = line,
-                            CompareOption = CompareOption.Equal
+                            CompareOption = CompareOption.NoCompare
                         });
                         break;
 
@@ -326,7 +326,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                         {
                             Name = "S/N",
                             Value = line,
-                            CompareOption = CompareOption.Equal
+                            CompareOption = CompareOption.NoCompare
                         });
                         break;
 
@@ -354,7 +354,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
             {
                 Name = "CDiode",
                 Value = _centralDiode,
-                CompareOption = CompareOption.Equal
+                CompareOption = CompareOption.NoCompare
             });
         }
 
@@ -368,7 +368,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                 {
                     Name = "Image",
                     Value = "unknown",
-                    CompareOption = CompareOption.Equal
+                    CompareOption = CompareOption.NoCompare
                 });
 
                 points.Add(value);
@@ -379,7 +379,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                 {
                     Name = "Image",
                     Value = measuremode,
-                    CompareOption = CompareOption.Equal
+                    CompareOption = CompareOption.NoCompare
                 });
             }
         }

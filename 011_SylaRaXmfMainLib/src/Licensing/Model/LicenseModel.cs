@@ -1,8 +1,8 @@
 namespace SylaRa.Xmf.MainLib.Licensing.Model
 {
-    using Core.Exceptions;
-    using Core.Extensions;
-    using Core.Models;
+    using SylaRa.Core.Exceptions;
+    using SylaRa.Core.Extensions;
+    using SylaRa.Core.Models;
 
     /// <summary>
     /// Model for the license-functionality.

@@ -3,7 +3,8 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using SylaRa.Core.Extensions;
 using SylaRa.Core.Logging;
-using SylaRa.Xmf.Main.Annotations;
+using JetBrains.Annotations;
+using SylaRa.Core.Configuration;
 
 namespace SylaRa.Xmf.MainLib.Measurement.DeviceManagement
 {
@@ -103,7 +104,7 @@ namespace SylaRa.Xmf.MainLib.Measurement.DeviceManagement
 
             // Assigned through the property so a saved true persists and triggers a connect. A
             // saved false matches the default and only raises PropertyChanged.
-            Connected = _measureModel.Core.Settings.GetBoolean(_settingsName);
+            Connected = _measureModel.Core.Settings.GetBoolean(_settingsName, SettingsScope.User);
         }
 
         /// <summary>
@@ -144,9 +145,9 @@ namespace SylaRa.Xmf.MainLib.Measurement.DeviceManagement
             {
                 if (Connected)
                 {
-                    // Relies on the DeviceStatus order: only statuses below Initializing start a
+                    // Relies on the DeviceStatus order: only statuses below Connecting start a
                     // connect, so an attempt already under way is not repeated.
-                    if (_device.Status < DeviceStatus.Initializing)
+                    if (_device.Status < DeviceStatus.Connecting)
                     {
                         _device.Connect();
                     }
@@ -177,7 +178,7 @@ namespace SylaRa.Xmf.MainLib.Measurement.DeviceManagement
                     // Updated before CheckConnect and Dispose, which both depend on the new value.
                     _connected = value;
 
-                    _measureModel.Core.Settings.SetBoolean(_settingsName, value);
+                    _measureModel.Core.Settings.SetBoolean(_settingsName, value, SettingsScope.User);
 
                     CheckConnect();
 

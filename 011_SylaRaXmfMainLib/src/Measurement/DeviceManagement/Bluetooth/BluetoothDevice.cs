@@ -76,14 +76,9 @@ namespace SylaRa.Xmf.MainLib.Measurement.DeviceManagement.Bluetooth
             get
             {
                 _info.Refresh();
-                // The device counts as available only if it was seen within the last two seconds,
-                // compared in UTC.
-                if ((DateTime.Now.ToUniversalTime() - _info.LastSeen) > new TimeSpan(0, 0, 0, 2))
-                {
-                    return false;
-                }
-
-                return true;
+                // 32feet 4 keeps no last-seen time; the device counts as available while it is
+                // connected.
+                return _info.Connected;
             }
         }
 
@@ -173,7 +168,7 @@ namespace SylaRa.Xmf.MainLib.Measurement.DeviceManagement.Bluetooth
                     {
                         // ReadLine strips the line ending, so a newline is added back; DataRagman
                         // only finishes a line when it sees '\n'.
-                        FeedTheRagman(byteStream.ReadLine() + Environment.NewLine);
+                        FeedTheRagman(byteStream.ReadLine() + System.Environment.NewLine);
                     }
                 }
                 catch

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Input;
+using SylaRa.Core.Commands;
+using SylaRa.Core.Models;
+using SylaRa.Xmf.Entities;
+
+namespace SylaRa.Xmf.MainLib.Measurement
+{
+    /// <summary>
+    /// Holds the measurement results of the session: items imported from files and items received
+    /// from a device or the simulation, and the statistics over them.
+    /// </summary>
+    public class MeasurementResultModel : NotifyBaseModel
+    {
+        private readonly List<IMeasurementItem> _measurementItems = new List<IMeasurementItem>();
+        private readonly MeasureModel _measureModel;
+
+        public MeasurementResultModel(MainModel parent)
+            : base(parent)
+        {
+            StatisticsModel = new StatisticsModel();
+            DeleteMeasurementCommand = new DelegateCommand(ExecuteDeleteMeasurementCommand);
+
+            _measureModel = parent.MeasureModel;
+            _measureModel.OnDataReceived += MeasureModelOnDataReceived;
+        }
+
+        public event EventHandler MeasurementItemsChanged;
+
+        public event EventHandler<IMeasurementItem> MeasurementItemDeleted;
+
+        public List<IMeasurementItem> MeasurementItems
+        {
+            get { return _measurementItems; }
+        }
+
+        public StatisticsModel StatisticsModel { get; private set; }
+
+        /// <summary>
+        /// Deletes the measurements at the given indices; the parameter reads "i" or "i,j,...".
+        /// </summary>
+        public ICommand DeleteMeasurementCommand { get; private set; }
+
+        /// <summary>
+        /// Adds one item. With <paramref name="notify"/> the statistics are computed again and
+        /// MeasurementItemsChanged is raised.
+        /// </summary>
+        public void Add(IMeasurementItem measurementItem, bool notify)
+        {
+            lock (_measurementItems)
+            {
+                _measurementItems.Add(measurementItem);
+            }
+
+            if (notify)
+            {
+                OnMeasurementItemsChanged();
+            }
+        }
+
+        public void Clear()
+        {
+            lock (_measurementItems)
+            {
+                _measurementItems.Clear();
+            }
+
+            OnMeasurementItemsChanged();
+        }
+
+        public override void Destroy(DestroyReason reason, string details)
+        {
+            _measureModel.OnDataReceived -= MeasureModelOnDataReceived;
+        }
+
+        private void MeasureModelOnDataReceived(object sender, MeasurementEventArgs measurementEventArgs)
+        {
+            if (measurementEventArgs.MeasurementItems == null || measurementEventArgs.MeasurementItems.Count == 0)
+            {
+                return;
+            }
+
+            foreach (var measurementItem in measurementEventArgs.MeasurementItems)
+            {
+                Add(measurementItem, false);
+            }
+
+            OnMeasurementItemsChanged();
+        }
+
+        private void ExecuteDeleteMeasurementCommand(object context)
+        {
+            if (context == null)
+            {
+                return;
+            }
+
+            var deleted = new List<IMeasurementItem>();
+
+            lock (_measurementItems)
+            {
+                var indices = context.ToString().Split(',')
+                                     .Select(part => { int index; return int.TryParse(part.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out index) ? index : -1; })
+                                     .Where(index => index >= 0 && index < _measurementItems.Count)
+                                     .Distinct()
+                                     .OrderByDescending(index => index);
+
+                // From the highest index down, so the lower indices still point at their items.
+                foreach (var index in indices)
+                {
+                    deleted.Add(_measurementItems[index]);
+                    _measurementItems.RemoveAt(index);
+                }
+            }
+
+            if (deleted.Count == 0)
+            {
+                return;
+            }
+
+            var handler = MeasurementItemDeleted;
+            if (handler != null)
+            {
+                deleted.ForEach(item => handler(this, item));
+            }
+
+            OnMeasurementItemsChanged();
+        }
+
+        private void OnMeasurementItemsChanged()
+        {
+            List<IMeasurementItem> snapshot;
+            lock (_measurementItems)
+            {
+                snapshot = _measurementItems.ToList();
+            }
+
+            StatisticsModel.Calculate(snapshot);
+
+            var handler = MeasurementItemsChanged;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+    }
+}
