@@ -31,19 +31,21 @@ namespace SylaRa.Xmf.GuiLib.Pages.Export
 
             // Statistics entries are added only when there are at least two measurements; with
             // zero or one the list holds just the measurements.
-            if (Measurements.Count <= 1)
-                return;
-
-            foreach (var item in resultModel.StatisticsModel.Statistics)
+            if (Measurements.Count > 1)
             {
-                var viewModel = new MeasurementItemViewModel(item);
-                viewModel.Name = "Statistics - {0}".FormatInvariant(viewModel.Name);
-                viewModel.IsStatistics = true;
-                // Items start checked, so all statistics except "Avg" are unchecked here.
-                viewModel.IsChecked = item.Name == "Avg";
-                viewModel.PropertyChanged += ItemViewModelPropertyChanged;
-                Measurements.Add(viewModel);
+                foreach (var item in resultModel.StatisticsModel.Statistics)
+                {
+                    var viewModel = new MeasurementItemViewModel(item);
+                    viewModel.Name = "Statistics - {0}".FormatInvariant(viewModel.Name);
+                    viewModel.IsStatistics = true;
+                    // Items start checked, so all statistics except "Avg" are unchecked here.
+                    viewModel.IsChecked = item.Name == "Avg";
+                    viewModel.PropertyChanged += ItemViewModelPropertyChanged;
+                    Measurements.Add(viewModel);
+                }
             }
+
+            SelectionCount = Measurements.Count(item => item.IsChecked);
         }
 
         private void ItemViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -13,7 +13,7 @@ namespace SylaRa.Tests
 {
     /// <summary>
     /// The parts of 009 WpfCore that run without WPF: the About page's legal texts and the
-    /// WpfCore support codes. XDG folders point at a temp folder; the settings folder is removed.
+    /// WpfCore support codes. XDG folders point at a temp folder; the settings folders are removed.
     /// </summary>
     public class WpfCoreTests : IDisposable
     {
@@ -29,11 +29,13 @@ namespace SylaRa.Tests
 
         public void Dispose()
         {
-            var configuration = new ApplicationPaths(Company, _app).ConfigurationPath;
-            if (Directory.Exists(configuration))
-                Directory.Delete(configuration, true);
-            if (Directory.Exists(_temp))
-                Directory.Delete(_temp, true);
+            var paths = new ApplicationPaths(Company, _app);
+            foreach (var dir in new[] { paths.ConfigurationPath, paths.MachineData, _temp })
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
+            var company = Path.GetDirectoryName(paths.MachineData);
+            if (Directory.Exists(company) && !Directory.EnumerateFileSystemEntries(company).Any())
+                Directory.Delete(company);
         }
 
         [Fact]
