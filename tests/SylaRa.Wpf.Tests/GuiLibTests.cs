@@ -1,9 +1,4 @@
-using System;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Threading;
-using SylaRa.Core.Models;
 using SylaRa.Xmf.Entities;
 using SylaRa.Xmf.GuiLib.Pages.Export;
 using SylaRa.Xmf.MainLib;
@@ -12,39 +7,16 @@ using Xunit;
 namespace SylaRa.Tests
 {
     /// <summary>
-    /// The 010 view models that run without WPF, on a MainModel over the AppCore singleton. XDG folders
-    /// point at a temp folder; the folders the model writes are removed afterwards.
+    /// The 010 view models that run without WPF, on the MainLib tests' MainModel over the AppCore
+    /// singleton.
     /// </summary>
-    public class GuiLibTests : IDisposable
+    public class GuiLibTests : IClassFixture<MainLibFixture>
     {
-        private readonly string _temp = Path.Combine(Path.GetTempPath(), "SylaRaGuiLibTests-" + Guid.NewGuid().ToString("N"));
-        private readonly CultureInfo _culture = Thread.CurrentThread.CurrentCulture;
-        private readonly CultureInfo _uiCulture = Thread.CurrentThread.CurrentUICulture;
-        private readonly string _machineCompany = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), SylaRa.Core.Extensions.Helper.AsmData.Company);
-        private readonly bool _hadMachineCompany;
         private readonly MainModel _main;
 
-        public GuiLibTests()
+        public GuiLibTests(MainLibFixture fixture)
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_temp, "data"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_temp, "config"));
-            _hadMachineCompany = Directory.Exists(_machineCompany);
-            _main = new MainModel(null);
-        }
-
-        public void Dispose()
-        {
-            _main.MeasureModel.Destroy(DestroyReason.PageChange, null);
-            CultureInfo.DefaultThreadCurrentCulture = null;
-            CultureInfo.DefaultThreadCurrentUICulture = null;
-            Thread.CurrentThread.CurrentCulture = _culture;
-            Thread.CurrentThread.CurrentUICulture = _uiCulture;
-            if (Directory.Exists(_temp))
-                Directory.Delete(_temp, true);
-            // the settings make the machine folder; MainLib's tests, perhaps running in another
-            // process, may write there, so it goes only when it holds no file
-            if (!_hadMachineCompany && Directory.Exists(_machineCompany) && !Directory.EnumerateFiles(_machineCompany, "*", SearchOption.AllDirectories).Any())
-                Directory.Delete(_machineCompany, true);
+            _main = fixture.Main;
         }
 
         private static IMeasurementItem Item(string name, double gloss)
