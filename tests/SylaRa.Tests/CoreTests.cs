@@ -273,6 +273,7 @@ namespace SylaRa.Tests
             var core = NewCore();
             var data = new RequestData {ActivationCode = "CODE-1"};
 
+            Assert.StartsWith("E6IDZSS: ", core.License.RequestLicense(data, true, null).Error.Message);
             File.WriteAllText(core.Paths.AuthorityFile, "Release=1\r\n");
             Assert.Equal("E6IDZSS: The authority file names no authority or no license server.", core.License.RequestLicense(data, true, null).Error.Message);
 

@@ -293,9 +293,9 @@ namespace SylaRa.Core.Licensing
             request.Timeout = _timeout;
 
             var authorityData = GetAuthorityData();
-            var authority = authorityData.TryGetValue("Authority", null);
-            var serverUri = authorityData.TryGetValue("LicenseServer", null);
-            var release = authorityData.TryGetValue("Release", null);
+            var authority = authorityData?.TryGetValue("Authority", null);
+            var serverUri = authorityData?.TryGetValue("LicenseServer", null);
+            var release = authorityData?.TryGetValue("Release", null);
 
 
             if (string.IsNullOrEmpty(authority) ||
