@@ -289,6 +289,11 @@ namespace SylaRa.Tests
                 Assert.Equal(403, result.HttpStatusCode);
                 Assert.Contains("refused", result.Error.Message);
                 Assert.Equal(LicenseState.Unknown, core.License.LicenseState);
+
+                var user = new RequestData {City = "c", Country = "c", Email = "a@b.c", Firstname = "f", Company = "c", StreetAddress = "s", Surname = "s", Phone = "1", Zip = "1", Password = "12345"};
+                Assert.Throws<ExpectedException>(() => core.License.RequestCreateUser(user));
+                user.Password = "123456";
+                Assert.Equal(403, core.License.RequestCreateUser(user).HttpStatusCode);
             }
         }
 

@@ -510,7 +510,7 @@ namespace SylaRa.Core.Licensing
                 throw new ExpectedException("Please enter a value: {0}".FormatInvariant("Phone"));
             if (string.IsNullOrEmpty(requestData.Zip))
                 throw new ExpectedException("Please enter a value: {0}".FormatInvariant("Zip Code"));
-            if (string.IsNullOrEmpty(requestData.Password) && requestData.Password.Length > 6)
+            if (string.IsNullOrEmpty(requestData.Password) || requestData.Password.Length < 6)
                 throw new ExpectedException("Please enter a value: {0} (minimum length 6)".FormatInvariant("Password"));
             
         }
