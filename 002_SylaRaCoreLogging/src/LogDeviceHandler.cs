@@ -13,6 +13,8 @@ namespace SylaRa.Core.Logging {
 
         private bool _isLogging;
 
+        private readonly List<ILogDevice> _devicesToRemove = new List<ILogDevice>();
+
         /// <summary>
         /// The lines are joined with Environment.NewLine, so devices always receive a single
         /// string.
@@ -121,8 +123,11 @@ namespace SylaRa.Core.Logging {
                     AddLogDevice(new Devices.ConsoleLogDevice());
                 }
 
+                // A nested call (a device's failure being logged) shares the outer call's list
+                // and leaves the removal to the outer call.
+                var outermost = !_isLogging;
                 _isLogging = true;
-                var devicesToRemove = new List<ILogDevice>();
+                var devicesToRemove = _devicesToRemove;
                 foreach (var logDevice in _logDevices) {
                     if ((logDevice.Key != null) && !devicesToRemove.Contains(logDevice.Key)) {
                         try {
@@ -134,13 +139,15 @@ namespace SylaRa.Core.Logging {
                             }
                         } catch (Exception ex) {
                             devicesToRemove.Add(logDevice.Key);
-                            // The failure is logged recursively while _isLogging is still true, so
-                            // the failing device is asked again. It is skipped only once it has
-                            // been added to devicesToRemove.
+                            // The failure is logged recursively while _isLogging is still true;
+                            // the failing device is already in devicesToRemove and is skipped.
                             Log(LogTypes.Exception, "Log device {0} was removed because an exception was thrown. Exception text: {1}".FormatInvariant(
                                 logDevice.Key.GetType().Name, ex.ToString()));
                         }
                     }
+                }
+                if (!outermost) {
+                    return;
                 }
                 _isLogging = false;
 
@@ -149,6 +156,7 @@ namespace SylaRa.Core.Logging {
                 foreach (var dev in devicesToRemove) {
                     RemoveLogDevice(dev);
                 }
+                devicesToRemove.Clear();
             }
         }
     }

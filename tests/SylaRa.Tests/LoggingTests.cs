@@ -137,7 +137,7 @@ namespace SylaRa.Tests
         private class FailingLogDevice : ILogDevice
         {
             public int Calls;
-            public void Log(LogTypes type, string message) { if (type != LogTypes.Exception) { Calls++; throw new IOException("disk full"); } }
+            public void Log(LogTypes type, string message) { Calls++; throw new IOException("disk full"); }
             public void Dispose() { }
         }
 
