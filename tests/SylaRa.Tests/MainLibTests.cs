@@ -68,10 +68,13 @@ namespace SylaRa.Tests
                 _main.StartInitialization(false);
                 Assert.Equal(LicenseState.AuthorityFileMissing, license.LicenseState);
                 Assert.NotNull(license.ValidateLicenseFile);
+                var announced = new List<string>();
+                license.PropertyChanged += (sender, e) => announced.Add(e.PropertyName);
 
                 File.WriteAllText(paths.AuthorityFile, "Product=Xmf\n");
                 _main.StartInitialization(false);
                 Assert.Equal(LicenseState.NotFound, license.LicenseState);
+                Assert.Contains("LicenseStateString", announced);
                 Assert.False(license.LicenseFileExists);
                 Assert.Equal("Product not licensed", _main.HomeInfoText);
                 Assert.Equal("About", _main.ActivePage);
@@ -91,9 +94,11 @@ namespace SylaRa.Tests
                 // ImportLicense runs the registered validation and keeps the refused file out
                 string candidate = Path.Combine(paths.MachineData, "candidate.xml");
                 File.WriteAllText(candidate, UnsignedLicence.Replace("Test", "Other"));
+                announced.Clear();
                 license.ImportLicenseCommand.Execute(candidate);
                 File.Delete(candidate);
                 Assert.IsType<ExpectedException>(license.LastError);
+                Assert.Contains("LastError", announced);
                 Assert.False(license.RestartToApply);
                 Assert.Equal(UnsignedLicence, File.ReadAllText(paths.LicenseFile));
 

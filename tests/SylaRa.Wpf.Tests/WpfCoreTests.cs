@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using SylaRa.Core.ApplicationFrame;
+using SylaRa.Core.Extensions;
 using SylaRa.Core.Logging;
 using SylaRa.Core.Models;
 using SylaRa.WpfCore.Controls.Pages;
@@ -41,6 +42,8 @@ namespace SylaRa.Tests
         [Fact]
         public async Task AboutPageLoadsTheLegalTextsInTheBackground()
         {
+            // MainLib holds notices too, as in the program (Mono cannot list the WPF assemblies' types)
+            Assert.NotNull(typeof(SylaRa.Xmf.MainLib.MainModel).Assembly);
             var core = new TestCore(Company, _app);
             var viewModel = new AboutPageViewModel(new TestModel(core));
             var raised = new List<string>();
@@ -50,6 +53,9 @@ namespace SylaRa.Tests
 
             Assert.Equal(new[] { "ResourceInformation" }, raised);
             Assert.Contains("InfoRestSharp", viewModel.ResourceInformation.Keys);
+            Assert.Contains("InfoRhinoLicensing", viewModel.ResourceInformation.Keys);
+            // the About page shows each as a title line, then its text
+            Assert.All(viewModel.ResourceInformation.Values, text => Assert.NotEmpty(text.SkipFirstLine() ?? string.Empty));
             Assert.Equal(viewModel.ResourceInformation.Keys.OrderBy(key => key, StringComparer.Ordinal), viewModel.ResourceInformation.Keys);
             // The core's model keeps the hash for the terms check and lets the texts go.
             Assert.NotNull(core.LegalTermsModel.ResourceInformationHash);

@@ -41,6 +41,7 @@ namespace SylaRa.Core.Licensing
         private bool _restartToApply;
         private string _machineIdentifier;
         private string _edition;
+        private Exception _lastError;
 
         public LicenseHandler(ApplicationCore core)
         {
@@ -61,7 +62,7 @@ namespace SylaRa.Core.Licensing
         public LicenseState LicenseState
         {
             get { return GlobalProperties.Instance.IsDebug && File.Exists("nolicense") ? LicenseState.Valid : _licenseState; }
-            internal set { _licenseState = value; OnPropertyChanged("LicenseState"); }
+            internal set { _licenseState = value; OnPropertyChanged("LicenseState"); OnPropertyChanged("LicenseStateString"); }
         }
 
         public string Edition
@@ -96,7 +97,11 @@ namespace SylaRa.Core.Licensing
 
         public ObservableCollection<KeyValuePair<string, string>> Attributes { get; private set; }
 
-        public Exception LastError { get; private set; }
+        public Exception LastError
+        {
+            get { return _lastError; }
+            private set { _lastError = value; OnPropertyChanged("LastError"); }
+        }
 
         public string BackupLicenseFile { get; set; }
 

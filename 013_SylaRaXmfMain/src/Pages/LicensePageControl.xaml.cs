@@ -35,6 +35,16 @@ namespace SylaRa.Xmf.Main.Pages
             _model.Core.Commands["Core.Licensing.RemoveLicense"].Execute(null);
         }
 
+        private void GetLicenseClick(object sender, RoutedEventArgs e)
+        {
+            _model.Core.Commands["License.Get"].Execute(null);
+        }
+
+        private void RestartClick(object sender, RoutedEventArgs e)
+        {
+            _model.Core.Commands["Application.Restart"].Execute(null);
+        }
+
         public void Destroy(DestroyReason reason, string details)
         {
         }

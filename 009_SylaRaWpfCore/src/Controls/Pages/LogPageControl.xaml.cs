@@ -6,6 +6,7 @@ using SylaRa.Core.Logging;
 using SylaRa.Core.Extensions;
 using SylaRa.Core.Extensions.Helper;
 using SylaRa.Core.Models;
+using SylaRa.WpfCore.Resources.Localization;
 
 namespace SylaRa.WpfCore.Controls.Pages {
 	
@@ -29,6 +30,10 @@ namespace SylaRa.WpfCore.Controls.Pages {
             // InitializeComponent creates FlowParagraph, so it must run before LoadCurrentLog,
             // which writes into it.
             InitializeComponent();
+            // Set here: x:Static reaches public members only, and LangWpfCore is internal.
+            RefreshButton.Content = LangWpfCore.R0009RefreshLog;
+            OpenLogFolderButton.Content = LangWpfCore.R0002OpenLogFolder;
+            OpenLogFileButton.Content = LangWpfCore.R0003OpenLogFile;
             LoadCurrentLog();
         }
 

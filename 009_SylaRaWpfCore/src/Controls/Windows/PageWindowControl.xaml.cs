@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SylaRa.Core.Models;
+using SylaRa.WpfCore.Resources.Localization;
 
 namespace SylaRa.WpfCore.Controls.Windows {
 	
@@ -30,6 +31,8 @@ namespace SylaRa.WpfCore.Controls.Windows {
         public PageWindowControl()
         {
             InitializeComponent();
+            // Set here: x:Static reaches public members only, and LangWpfCore is internal.
+            NavigateBackText.Text = LangWpfCore.R0008NavigateBack;
         }
 
         /// <summary>
