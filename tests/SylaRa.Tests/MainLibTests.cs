@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using SylaRa.Core.Configuration;
 using SylaRa.Core.Exceptions;
 using SylaRa.Core.Licensing;
@@ -13,6 +15,7 @@ using SylaRa.Xmf.MainLib.Environment.Checks;
 using SylaRa.Xmf.MainLib.Import.Detectors;
 using SylaRa.Xmf.MainLib.Import.JalsavoIQ;
 using SylaRa.Xmf.MainLib.Import.Model;
+using SylaRa.Xmf.MainLib.Localization;
 using SylaRa.Xmf.MainLib.Measurement;
 using SylaRa.Xmf.MainLib.Measurement.DeviceManagement;
 using SylaRa.Xmf.MainLib.Measurement.DeviceManagement.Bluetooth;
@@ -326,6 +329,49 @@ namespace SylaRa.Tests
 
             Assert.Empty(measure.Devices);
             Assert.Equal(MeasurementState.ScanningDevices, measure.MeasurementState);
+            // the status bar's short text exists for every state
+            Assert.All(Enum.GetNames(typeof(MeasurementState)), state => Assert.NotEqual("R0008MeasurementStatus" + state, LangIndex.Instance["R0008MeasurementStatus" + state]));
+        }
+
+        private sealed class RecordingContext : SynchronizationContext
+        {
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                var previous = Current;
+                SetSynchronizationContext(this);
+                try
+                {
+                    d(state);
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
+            }
+        }
+
+        [Fact]
+        public void ItemsReceivedOnAnotherThreadReachSubscribersOnTheModelsContext()
+        {
+            var context = new RecordingContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            var results = new MeasurementResultModel(_main);
+            SynchronizationContext.SetSynchronizationContext(previous);
+            try
+            {
+                SynchronizationContext seen = null;
+                results.MeasurementItemsChanged += (s, e) => seen = SynchronizationContext.Current;
+
+                Task.Run(() => _main.Core.Commands["XMF.Measure.StartSimulation"].Execute("JalsavoIq_Surface4")).Wait();
+
+                Assert.Single(results.MeasurementItems);
+                Assert.Same(context, seen);
+            }
+            finally
+            {
+                results.Destroy(SylaRa.Core.Models.DestroyReason.PageChange, null);
+            }
         }
 
         [Fact]
@@ -421,6 +467,8 @@ namespace SylaRa.Tests
             _results.Clear();
             Assert.Empty(_results.MeasurementItems);
             Assert.Equal(2, changed);
+            // the chart removes its series on this event, also for Remove all
+            Assert.Equal(new[] {items[2], items[0], items[1]}, deleted);
         }
 
         [Fact]

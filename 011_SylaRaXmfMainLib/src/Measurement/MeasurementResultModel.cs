@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Input;
 using SylaRa.Core.Commands;
 using SylaRa.Core.Models;
@@ -11,12 +12,14 @@ namespace SylaRa.Xmf.MainLib.Measurement
 {
     /// <summary>
     /// Holds the measurement results of the session: items imported from files and items received
-    /// from a device or the simulation, and the statistics over them.
+    /// from a device or the simulation, and the statistics over them. Its events are raised on the
+    /// thread (synchronization context) that created it: device data arrives on a reading thread.
     /// </summary>
     public class MeasurementResultModel : NotifyBaseModel
     {
         private readonly List<IMeasurementItem> _measurementItems = new List<IMeasurementItem>();
         private readonly MeasureModel _measureModel;
+        private readonly SynchronizationContext _context = SynchronizationContext.Current;
 
         public MeasurementResultModel(MainModel parent)
             : base(parent)
@@ -61,13 +64,19 @@ namespace SylaRa.Xmf.MainLib.Measurement
             }
         }
 
+        /// <summary>
+        /// Removes every item; each removed item is announced as the delete command does.
+        /// </summary>
         public void Clear()
         {
+            List<IMeasurementItem> removed;
             lock (_measurementItems)
             {
+                removed = _measurementItems.ToList();
                 _measurementItems.Clear();
             }
 
+            OnMeasurementItemsDeleted(removed);
             OnMeasurementItemsChanged();
         }
 
@@ -121,30 +130,55 @@ namespace SylaRa.Xmf.MainLib.Measurement
                 return;
             }
 
-            var handler = MeasurementItemDeleted;
-            if (handler != null)
-            {
-                deleted.ForEach(item => handler(this, item));
-            }
-
+            OnMeasurementItemsDeleted(deleted);
             OnMeasurementItemsChanged();
+        }
+
+        private void OnMeasurementItemsDeleted(List<IMeasurementItem> deleted)
+        {
+            OnContext(() =>
+            {
+                var handler = MeasurementItemDeleted;
+                if (handler != null)
+                {
+                    deleted.ForEach(item => handler(this, item));
+                }
+            });
         }
 
         private void OnMeasurementItemsChanged()
         {
-            List<IMeasurementItem> snapshot;
-            lock (_measurementItems)
+            OnContext(() =>
             {
-                snapshot = _measurementItems.ToList();
+                List<IMeasurementItem> snapshot;
+                lock (_measurementItems)
+                {
+                    snapshot = _measurementItems.ToList();
+                }
+
+                StatisticsModel.Calculate(snapshot);
+
+                var handler = MeasurementItemsChanged;
+                if (handler != null)
+                {
+                    handler(this, EventArgs.Empty);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs <paramref name="raise"/> on the creating context and waits for it, as MainModel
+        /// hands received data to the UI thread.
+        /// </summary>
+        private void OnContext(Action raise)
+        {
+            if (_context == null || _context == SynchronizationContext.Current)
+            {
+                raise();
+                return;
             }
 
-            StatisticsModel.Calculate(snapshot);
-
-            var handler = MeasurementItemsChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
+            _context.Send(state => raise(), null);
         }
     }
 }
