@@ -192,8 +192,8 @@ namespace SylaRa.Xmf.Export.Text.Generators
         }
 
         /// <summary>
-        /// Doubles use "N2", so 1234.5 with "," and "." gives "1.234,50"; any other value goes
-        /// through ToString.
+        /// Doubles use "N2", so 1234.5 with "," and "." gives "1.234,50"; null is an empty cell;
+        /// any other value goes through ToString.
         /// </summary>
         private static object FormatNumeric(object value, CsvConfiguration configuration)
         {
@@ -206,7 +206,7 @@ namespace SylaRa.Xmf.Export.Text.Generators
                 });
             }
 
-            return value.ToString();
+            return value == null ? string.Empty : value.ToString();
         }
     }
 }

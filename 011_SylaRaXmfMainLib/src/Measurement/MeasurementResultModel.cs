@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Input;
 using SylaRa.Core.Commands;
+using SylaRa.Core.Extensions;
 using SylaRa.Core.Models;
 using SylaRa.Xmf.Entities;
 
@@ -20,6 +21,7 @@ namespace SylaRa.Xmf.MainLib.Measurement
         private readonly List<IMeasurementItem> _measurementItems = new List<IMeasurementItem>();
         private readonly MeasureModel _measureModel;
         private readonly SynchronizationContext _context = SynchronizationContext.Current;
+        private int _unnamedCount;
 
         public MeasurementResultModel(MainModel parent)
             : base(parent)
@@ -48,13 +50,32 @@ namespace SylaRa.Xmf.MainLib.Measurement
         public ICommand DeleteMeasurementCommand { get; private set; }
 
         /// <summary>
-        /// Adds one item. With <paramref name="notify"/> the statistics are computed again and
+        /// Adds one item. An item without a name is named "Measurement n", its empty "Name" value
+        /// takes the item's name, and an item without a creation time gets the time it arrived.
+        /// With <paramref name="notify"/> the statistics are computed again and
         /// MeasurementItemsChanged is raised.
         /// </summary>
         public void Add(IMeasurementItem measurementItem, bool notify)
         {
             lock (_measurementItems)
             {
+                if (string.IsNullOrEmpty(measurementItem.Name))
+                {
+                    measurementItem.Name = "Measurement {0}".FormatInvariant(++_unnamedCount);
+                }
+
+                var nameValue = measurementItem.Values.FirstOrDefault(value => value.Name == "Name" && value.Value == null) as MeasurementValue;
+                if (nameValue != null)
+                {
+                    nameValue.Value = measurementItem.Name;
+                }
+
+                var item = measurementItem as MeasurementItem;
+                if (item != null && item.Created == default(DateTime))
+                {
+                    item.Created = DateTime.Now;
+                }
+
                 _measurementItems.Add(measurementItem);
             }
 
