@@ -311,7 +311,7 @@ namespace SylaRa.Xmf.MainLib
 			return success;
 		}
 
-		private void ProceedToResultPage()
+		public void ProceedToResultPage()
 		{
 			// Devices are ignored here because receiving data already means a device delivered it,
 			// so the device selection page is skipped.

@@ -23,7 +23,7 @@ namespace SylaRa.Xmf.Main.Pages
 
         private void ResultsClick(object sender, RoutedEventArgs e)
         {
-            _model.Core.Commands["Core.Models.PageModel.SetPage"].Execute(_model.GetMeasurementTargetPage(true));
+            _model.ProceedToResultPage();
         }
 
         public void Destroy(DestroyReason reason, string details)
