@@ -237,8 +237,9 @@ namespace SylaRa.Core.Exceptions
         public static void DebugAssert<TException>(bool value, string message = null)
             where TException : Exception
         {
-            // The message is passed as a single constructor argument, even when it is null.
-            CheckAndThrow<TException>(value, message);
+            // The message is passed as a single constructor argument; without one the
+            // parameterless constructor is used, since a lone null fits several constructors.
+            CheckAndThrow<TException>(value, message == null ? new object[0] : new object[] { message });
         }
 
         [ContractAnnotation("value:false => halt")]
@@ -246,7 +247,7 @@ namespace SylaRa.Core.Exceptions
             where TException : Exception
         {
             // The same check as DebugAssert, but it stays in every build.
-            CheckAndThrow<TException>(value, message);
+            CheckAndThrow<TException>(value, message == null ? new object[0] : new object[] { message });
         }
 
         [ContractAnnotation("=> halt")]

@@ -122,6 +122,15 @@ namespace SylaRa.Tests
             Assert.Equal("E", pages.ActivePage);
             Assert.Empty(pages.LastPages);
             Assert.False(pages.GoBackPossible);
+
+            // a page twice in the history: the entry on top is the one taken
+            var twice = new TestPages(NewCore());
+            foreach (var page in new[] {"A", "B", "C", "A", "D", "A", "E"})
+                twice.SetPage(page);
+            Assert.Equal(new[] {"A", "B", "C", "D", "A"}, twice.LastPages);
+            twice.Core.Commands["Core.Models.PageModel.GoBack"].Execute(null);
+            Assert.Equal("A", twice.ActivePage);
+            Assert.Equal(new[] {"A", "B", "C", "D"}, twice.LastPages);
         }
 
         [Fact]
@@ -178,6 +187,13 @@ namespace SylaRa.Tests
         }
 
         [Fact]
+        public void AssertThrowsTheAskedExceptionWithOrWithoutMessage()
+        {
+            Assert.Throws<CoreContractException>(() => CoreAssert.Assert<CoreContractException>(false));
+            Assert.Equal("broken", Assert.Throws<CoreContractException>(() => CoreAssert.Assert<CoreContractException>(false, "broken")).Message);
+        }
+
+        [Fact]
         public void LegalTermsAreHashedAndAcceptanceFollowsTheHash()
         {
             var core = NewCore();
@@ -185,6 +201,9 @@ namespace SylaRa.Tests
             legal.LoadResourceInformation();
             Assert.Contains("InfoRestSharp", legal.ResourceInformation.Keys);
             Assert.Contains("InfoRhinoLicensing", legal.ResourceInformation.Keys);
+            // LegalNoticeLookalike's instance and null properties are passed over
+            Assert.DoesNotContain("InfoOfAnInstance", legal.ResourceInformation.Keys);
+            Assert.DoesNotContain("InfoMissing", legal.ResourceInformation.Keys);
             Assert.False(legal.IsLegalAccepted);
 
             legal.AcceptTerms();
@@ -337,6 +356,13 @@ namespace SylaRa.Tests
             {
                 Unregistered.Add(identifier);
             }
+        }
+
+        /// <summary>Named like a legal resource, with Info properties that hold no notice.</summary>
+        private class LegalNoticeLookalike
+        {
+            public string InfoOfAnInstance => "not static";
+            public static string InfoMissing => null;
         }
 
         private class RequestData : ILicenseRequestData

@@ -65,6 +65,15 @@ namespace SylaRa.Tests
             Assert.Equal(3, viewModel.SelectionCount);
         }
 
+        [Fact]
+        public void SystemCheckFindsItsChecksBesideAssembliesWhoseTypesCannotBeListed()
+        {
+            // GuiLib and WpfCore are loaded here, and Mono cannot list their WPF types
+            Assert.NotNull(typeof(ExportPageViewModel).Assembly);
+            var model = new SylaRa.Xmf.MainLib.Environment.SystemCheckModel(_main);
+            Assert.Contains(model.Checks.Keys, check => check.GetType().Name == "JalsavoDataWedgeCheck");
+        }
+
         /// <summary>Exports what the Export page lists, with the page's own selection; returns the file.</summary>
         private string ExportAsThePage(IResultExportModule exporter, string format, string extension)
         {

@@ -76,15 +76,19 @@ namespace SylaRa.Core.Commands
         }
 
         public void UnregisterCommand( ICommand command) {
-            // Scans outside the lock; with several equal commands only the first match is removed.
-            var id = _commands.FirstOrDefault( cmd => cmd.Value.Command.Equals( command)).Key;
-            UnregisterCommand( id);
+            // Scans under the lock; with several equal commands only the first match is removed.
+            lock ( _commands) {
+                var id = _commands.FirstOrDefault( cmd => cmd.Value.Command.Equals( command)).Key;
+                UnregisterCommand( id);
+            }
         }
 
         public CommandInfo GetCommandInfo(string identification) {
-            // Unlocked lookup; returns null for unknown ids.
-            if (!_commands.ContainsKey(identification)) return null;
-            return _commands[identification];
+            // Returns null for unknown ids.
+            lock ( _commands) {
+                CommandInfo info;
+                return _commands.TryGetValue(identification, out info) ? info : null;
+            }
         }
     }
 }

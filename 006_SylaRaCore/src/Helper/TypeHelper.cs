@@ -25,18 +25,12 @@ namespace SylaRa.Core.Helper
             {
                 return
                     (from a in
-                        AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes(), (a, t) => new {a, t})
+                        AppDomain.CurrentDomain.GetAssemblies().SelectMany(GetLoadableTypes, (a, t) => new {a, t})
                     where a.t.IsDefined(typeof (TAttribute), inherit)
                     select a.t).ToList();
             }
             // AppDomain is unloaded
             catch (AppDomainUnloadedException e)
-            {
-                Log.Exception(e);
-            }
-
-                // Probably a GAC Assembly, ignore it 
-            catch (ReflectionTypeLoadException e)
             {
                 Log.Exception(e);
             }
@@ -54,7 +48,7 @@ namespace SylaRa.Core.Helper
             try
             {
                 return
-                  (from a in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes(), (a, t) => new { a, t })
+                  (from a in AppDomain.CurrentDomain.GetAssemblies().SelectMany(GetLoadableTypes, (a, t) => new { a, t })
                       where typeof(TInterface).IsAssignableFrom(a.t) && a.t != typeof(TInterface)
                   select a.t).ToList();
             }
@@ -63,13 +57,26 @@ namespace SylaRa.Core.Helper
             {
                 Log.Exception(e);
             }
+
+            return null;
+        }
+
+        /// <summary>
+        /// The types of one assembly; an assembly whose types cannot all be loaded is ignored, so
+        /// the others are still searched.
+        /// </summary>
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
             // Probably a GAC Assembly, ignore it 
             catch (ReflectionTypeLoadException e)
             {
                 Log.Exception(e);
+                return Enumerable.Empty<Type>();
             }
-
-            return null;
         }
     }
 }

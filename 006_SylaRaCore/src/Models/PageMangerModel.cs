@@ -318,6 +318,7 @@ namespace SylaRa.Core.Models
             }
 
             var lastPageFromHistory = LastPages.LastOrDefault();
+            var lastPageIndex = LastPages.Count - 1;
             PageOptionsAttribute options = GetOptionsForPage(pageName);
 
             if (clearHistory)
@@ -334,11 +335,11 @@ namespace SylaRa.Core.Models
                 }
             }
 
-            // Moving to the page that is on top of the history removes it, so going forward and
-            // back does not grow the list.
-            if (lastPageFromHistory == pageName)
+            // Moving to the page that is on top of the history removes that entry, not an earlier
+            // one of the same name, so going forward and back does not grow the list.
+            if (lastPageFromHistory == pageName && !clearHistory)
             {
-                LastPages.Remove(lastPageFromHistory);
+                LastPages.RemoveAt(lastPageIndex);
             }
 
             // This flag applies to the new page. It takes effect when the user leaves that page.
@@ -385,7 +386,7 @@ namespace SylaRa.Core.Models
                 return;
             }
 
-            LastPages.Remove(lastPage);
+            LastPages.RemoveAt(LastPages.Count - 1);
             // A page reached by going back is always recorded when it is left, even if it was
             // hidden before.
             _preventLastPageToHistory = false;

@@ -55,19 +55,16 @@ namespace SylaRa.Core.Processes
 
         public void Start()
         {
-            if (_worker == null)
+            // Set before the thread starts, so its loop does not end at once.
+            _monitoring = true;
+
+            // A thread that has already finished cannot be started again, so a new one takes its
+            // place. Start after Stop keeps the old thread if its loop has not yet exited.
+            if (_worker == null || !_worker.IsAlive)
             {
                 _worker = new Thread(ThreadWork);
-            }
-
-            // A thread that has already finished cannot be started again. Start after Stop will
-            // only restart monitoring if the loop has not yet exited.
-            if (!_worker.IsAlive)
-            {
                 _worker.Start();
             }
-
-            _monitoring = true;
         }
 
         public void Stop()

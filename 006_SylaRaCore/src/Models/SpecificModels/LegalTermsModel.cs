@@ -183,15 +183,13 @@ namespace SylaRa.Core.Models.SpecificModels
                 foreach (Type type in types.Where(t => t.Name.StartsWithOrdinal("Legal")))
                 {
                     // try to get all static string properties whose name start with "Info"
-                    PropertyInfo[] properties = type.GetProperties(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                    PropertyInfo[] properties = type.GetProperties(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                     foreach (PropertyInfo propertyInfo in properties.Where(prop => prop.Name.StartsWithOrdinal("Info")))
                     {
-                        // GetValue(null) reads static properties. An instance property named
-                        // "Info..." throws here, and that exception is not one of those caught
-                        // below.
-                        string propertyString = propertyInfo.GetValue(null).ToString();
+                        // GetValue(null) reads static properties; one that returns null is skipped.
+                        string propertyString = propertyInfo.GetValue(null)?.ToString();
 
-                        if (!ResourceInformation.ContainsKey(propertyInfo.Name))
+                        if (propertyString != null && !ResourceInformation.ContainsKey(propertyInfo.Name))
                         {
                             ResourceInformation.Add(propertyInfo.Name, propertyString);
                         }
