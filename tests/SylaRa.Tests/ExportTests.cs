@@ -171,6 +171,10 @@ namespace SylaRa.Tests
                 Setting(c, "CellSeparator", ";");
                 Setting(c, "DecimalSeparator", ",");
             })));
+
+            // a value name twice on one item: the first one is written, as horizontally
+            ((MeasurementItem)data.MeasurementItems.First()).AddValue("Haze", 9.0);
+            Assert.Equal("\"M1\"\t\"12.50\"\t\"3.00\"\t", Lines(Export(exporter, data))[1]);
         }
 
         [Fact]

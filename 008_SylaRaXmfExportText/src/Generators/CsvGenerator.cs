@@ -78,9 +78,9 @@ namespace SylaRa.Xmf.Export.Text.Generators
                     }
                     else
                     {
-                        var value = currentItem.Values.FirstOrDefault(val => val.Name == currentColumnname);
-                        // Items that lack this value get an empty, unquoted cell, so every line
-                        // keeps the same cell count.
+                        var value = currentItem.Values.FirstOrDefault(val => val.Name == currentColumnname && !val.UnknownValue);
+                        // Items that lack this value, or know it only as unknown, get an empty,
+                        // unquoted cell, as in the vertical layout.
                         valueToWrite = value != null ? MaskValue(FormatNumeric(value.Value, configuration)) : string.Empty;
                     }
 
@@ -167,10 +167,11 @@ namespace SylaRa.Xmf.Export.Text.Generators
         private static void WriteMeasurement(IMeasurementItem measurementItem, StringBuilder stringBuilder,
             Collection<string> columns, CsvConfiguration configuration)
         {
-            // ToDictionary throws if one item has two known values with the same name, because
-            // they map to the same column index.
+            // Two known values with the same name map to the same column index; the first one is
+            // written, as in the horizontal layout.
             var csKeyValuePairs = measurementItem.Values.Where(value => !value.UnknownValue && !string.IsNullOrEmpty(value.Name))
-                .ToDictionary(value => columns.IndexOf(value.Name), value => value.Value).Where(kvp => kvp.Key >= 0);
+                .GroupBy(value => columns.IndexOf(value.Name))
+                .ToDictionary(group => group.Key, group => group.First().Value).Where(kvp => kvp.Key >= 0);
 
             stringBuilder.Append(MaskValue(measurementItem.Name));
 
