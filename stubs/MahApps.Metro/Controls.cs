@@ -2,6 +2,7 @@
 // the program sets, so its windows and pages run without the MahApps.Metro package.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -21,13 +22,41 @@ namespace MahApps.Metro.Controls
     }
 
     /// <summary>
-    /// A plain window with the glow brush the themed window draws its border with.
+    /// A plain window with the glow brush the themed window draws its border with, and the
+    /// flyouts it lays over its content.
     /// </summary>
     public class MetroWindow : Window
     {
         public static readonly DependencyProperty GlowBrushProperty =
             DependencyProperty.Register("GlowBrush", typeof(SolidColorBrush), typeof(MetroWindow),
                                         new PropertyMetadata(null, GlowBrushChanged));
+
+        public static readonly DependencyProperty FlyoutsProperty =
+            DependencyProperty.Register("Flyouts", typeof(FlyoutsControl), typeof(MetroWindow), new PropertyMetadata(null));
+
+        public MetroWindow()
+        {
+            // Border, then the content with the flyouts over it in one cell.
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BorderBrushProperty, new TemplateBindingExtension(BorderBrushProperty));
+            border.SetValue(Border.BorderThicknessProperty, new TemplateBindingExtension(BorderThicknessProperty));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            var grid = new FrameworkElementFactory(typeof(Grid));
+            var content = new FrameworkElementFactory(typeof(AdornerDecorator));
+            content.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            var flyouts = new FrameworkElementFactory(typeof(ContentPresenter));
+            flyouts.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(FlyoutsProperty));
+            grid.AppendChild(content);
+            grid.AppendChild(flyouts);
+            border.AppendChild(grid);
+            Template = new ControlTemplate(typeof(MetroWindow)) { VisualTree = border };
+        }
+
+        public FlyoutsControl Flyouts
+        {
+            get { return (FlyoutsControl)GetValue(FlyoutsProperty); }
+            set { SetValue(FlyoutsProperty, value); }
+        }
 
         public SolidColorBrush GlowBrush
         {
@@ -45,17 +74,60 @@ namespace MahApps.Metro.Controls
     }
 
     /// <summary>
-    /// A headered panel that belongs to one edge of a window.
+    /// A headered panel that belongs to one edge of a window, shown while it is open.
     /// </summary>
     public class Flyout : HeaderedContentControl
     {
         public static readonly DependencyProperty PositionProperty =
-            DependencyProperty.Register("Position", typeof(Position), typeof(Flyout), new PropertyMetadata(Position.Left));
+            DependencyProperty.Register("Position", typeof(Position), typeof(Flyout), new PropertyMetadata(Position.Left, PositionChanged));
+
+        public static readonly DependencyProperty IsOpenProperty =
+            DependencyProperty.Register("IsOpen", typeof(bool), typeof(Flyout), new PropertyMetadata(false, IsOpenChanged));
+
+        public Flyout()
+        {
+            Background = SystemColors.WindowBrush;
+            HorizontalAlignment = HorizontalAlignment.Left;
+            Visibility = Visibility.Collapsed;
+        }
 
         public Position Position
         {
             get { return (Position)GetValue(PositionProperty); }
             set { SetValue(PositionProperty, value); }
+        }
+
+        public bool IsOpen
+        {
+            get { return (bool)GetValue(IsOpenProperty); }
+            set { SetValue(IsOpenProperty, value); }
+        }
+
+        private static void PositionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            // The flyout lies along its edge of the window.
+            var flyout = (Flyout)d;
+            var position = (Position)e.NewValue;
+            flyout.HorizontalAlignment = position == Position.Left ? HorizontalAlignment.Left
+                : position == Position.Right ? HorizontalAlignment.Right : HorizontalAlignment.Stretch;
+            flyout.VerticalAlignment = position == Position.Top ? VerticalAlignment.Top
+                : position == Position.Bottom ? VerticalAlignment.Bottom : VerticalAlignment.Stretch;
+        }
+
+        private static void IsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((Flyout)d).Visibility = (bool)e.NewValue ? Visibility.Visible : Visibility.Collapsed;
+        }
+    }
+
+    /// <summary>
+    /// Holds a window's flyouts, all in one cell over the window's content.
+    /// </summary>
+    public class FlyoutsControl : ItemsControl
+    {
+        public FlyoutsControl()
+        {
+            ItemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(Grid)));
         }
     }
 

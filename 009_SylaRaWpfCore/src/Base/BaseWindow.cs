@@ -231,10 +231,27 @@ namespace SylaRa.WpfCore.Base
         private void ExecuteApplicationScreenshotCommand(object context)
         {
             // Captures the screen area under the window's outer bounds, not a render of the
-            // window, so anything on top appears in the image.
-            var captureData = TakeScreenshot((int)Left, (int)Top, (int)Width, (int)Height);
-            Clipboard.SetImage(CreateBitmapSourceFromBitmap(captureData));
+            // window, so anything on top appears in the image. The bounds come in screen pixels,
+            // as the window stands now, maximized or not.
+            NativeRect bounds;
+            GetWindowRect(new System.Windows.Interop.WindowInteropHelper(this).Handle, out bounds);
+            using (var captureData = TakeScreenshot(bounds.Left, bounds.Top, bounds.Right - bounds.Left, bounds.Bottom - bounds.Top))
+            {
+                Clipboard.SetImage(CreateBitmapSourceFromBitmap(captureData));
+            }
         }
+
+        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
+        private struct NativeRect
+        {
+            public int Left, Top, Right, Bottom;
+        }
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool GetWindowRect(IntPtr hWnd, out NativeRect rect);
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         private void ExecuteGetLicenseCommand(object context)
         {
@@ -248,15 +265,26 @@ namespace SylaRa.WpfCore.Base
                 return null;
             }
 
-            // Empty rectangle and default options convert the whole bitmap unchanged.
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            // Empty rectangle and default options convert the whole bitmap unchanged. The GDI
+            // bitmap made for the conversion is deleted afterwards.
+            var hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         private System.Drawing.Bitmap TakeScreenshot(int left, int top, int width, int height)
         {
             var bitmap = new System.Drawing.Bitmap(width, height);
-            var screengrab = System.Drawing.Graphics.FromImage(bitmap);
-            screengrab.CopyFromScreen(left, top, 0, 0, new System.Drawing.Size(width, height), System.Drawing.CopyPixelOperation.SourceCopy);
+            using (var screengrab = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                screengrab.CopyFromScreen(left, top, 0, 0, new System.Drawing.Size(width, height), System.Drawing.CopyPixelOperation.SourceCopy);
+            }
             return bitmap;
         }
 

@@ -43,6 +43,8 @@ namespace SylaRa.WpfCore.Base
                 flyout.Width = size;
             else
                 flyout.Height = size;
+
+            flyout.IsOpen = true;
         }
 
         private void CreateFlyOuts()
@@ -50,6 +52,9 @@ namespace SylaRa.WpfCore.Base
             // Iterates a copy because the loop assigns into _flyOuts, and changing a dictionary
             // during enumeration throws.
             var currentMapping = _flyOuts.ToDictionary(fo => fo.Key, fo => fo.Value);
+            // The window shows the flyouts it holds in its Flyouts control.
+            if (_window.Flyouts == null)
+                _window.Flyouts = new FlyoutsControl();
 
             foreach (var flyout in currentMapping)
             {
@@ -59,6 +64,7 @@ namespace SylaRa.WpfCore.Base
                     Opacity = .95
                 };
                 _flyOuts[flyout.Key] = fo;
+                _window.Flyouts.Items.Add(fo);
             }
         }
     }

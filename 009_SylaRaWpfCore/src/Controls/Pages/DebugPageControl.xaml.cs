@@ -71,6 +71,7 @@ namespace SylaRa.WpfCore.Controls.Pages {
 		#endregion
 
 		public void Destroy(DestroyReason reason, string details) {
+			ViewModel.Destroy(reason, details);
 		}
 
 		public bool CustomBackNavigation() {

@@ -114,6 +114,9 @@ namespace SylaRa.WpfCore.Controls.Pages {
                 Log.Exception(ex);
             } catch (IOException ex) {
                 Log.Exception(ex);
+            } catch (System.ComponentModel.Win32Exception ex) {
+                // Nothing to open it with, or the path does not exist yet.
+                Log.Exception(ex);
             }
         }
 
@@ -137,6 +140,9 @@ namespace SylaRa.WpfCore.Controls.Pages {
             } catch (ArgumentException ex) {
                 Log.Exception(ex);
             } catch (IOException ex) {
+                Log.Exception(ex);
+            } catch (System.ComponentModel.Win32Exception ex) {
+                // Nothing to open it with, or the path does not exist yet.
                 Log.Exception(ex);
             }
         }
