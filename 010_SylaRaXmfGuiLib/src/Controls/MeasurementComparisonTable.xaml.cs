@@ -73,11 +73,11 @@ namespace SylaRa.Xmf.GuiLib.Controls
                     _viewModel.SelectedRowsChanged -= SelectedRowsChanged;
                 }
 
-                // The dependency property is set before _viewModel. The callback then re-enters
+                // _viewModel is set before the dependency property. The callback then re-enters
                 // this setter and returns at the equality check, so handlers are attached only
                 // once.
-                SetValue(ViewModelProperty, value);
                 _viewModel = value;
+                SetValue(ViewModelProperty, value);
 
                 if (_viewModel != null)
                 {
@@ -100,6 +100,7 @@ namespace SylaRa.Xmf.GuiLib.Controls
 
             _viewModel.RebuildTable -= RebuildTable;
             _viewModel.StatisticsAvailable -= StatisticsAvailable;
+            _viewModel.SelectedRowsChanged -= SelectedRowsChanged;
         }
 
         /// <summary>
@@ -311,10 +312,12 @@ namespace SylaRa.Xmf.GuiLib.Controls
                 {
                     // ReSharper disable once AccessToModifiedClosure
                     IMeasurementValue statisticsItemRow = item.Values.FirstOrDefault(val => val.Name == currentRow.Key);
-                    // A statistics item without a value for this row is skipped without advancing
-                    // column. Any later values on the row then shift one column to the left.
+                    // A statistics item without a value for this row leaves its column empty.
                     if (statisticsItemRow == null)
+                    {
+                        column++;
                         continue;
+                    }
 
                     TextBlock textBlock = new TextBlock
                     {

@@ -134,6 +134,7 @@ namespace SylaRa.Xmf.GuiLib.Controls
             _resultModel.MeasurementItemsChanged -= MeasurementItemsChanged;
             _resultModel.MeasurementItemDeleted -= MeasurementItemDeleted;
             _resultModel.StatisticsModel.StatisticsAvailable -= StatisticsModelStatisticsAvailable;
+            _measureResultViewModel.RowGraphValueNames.CollectionChanged -= SelectedGraphNamesChanged;
         }
 
 

@@ -92,12 +92,12 @@ namespace SylaRa.Xmf.GuiLib.Pages.Import
                 {
                     // Skips at most two levels of single-child containers. For example, root → one
                     // device → one folder with three entries shows those three; a third single
-                    // level is not skipped.
+                    // level is not skipped, nor a single child that is a file.
                     for (int i = 0; i < 2; i++)
                     {
                         if (rootContainer.Children == null)
                             break;
-                        if (rootContainer.Children.Count != 1)
+                        if (rootContainer.Children.Count != 1 || !rootContainer.Children.First().IsContainer)
                             break;
                         // Children of a view model are always ImportItemViewModel instances, built
                         // by ObservableChildren.
@@ -105,7 +105,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.Import
                     }
                 }
 
-                CurrentContainers = rootContainer.Children != null ? rootContainer.Children.Cast<ImportItemViewModel>() : null;
+                CurrentContainers = rootContainer.Children != null ? rootContainer.Children.Where(child => child.IsContainer).Cast<ImportItemViewModel>() : null;
                 CurrentItems = null;
                 SelectedContainer = null;
                 SelectedItem = null;
@@ -114,6 +114,10 @@ namespace SylaRa.Xmf.GuiLib.Pages.Import
                 // Breadcrumbs start at the shown container, so Folder up cannot climb above
                 // skipped levels.
                 Breadcrumbs.Add(rootContainer);
+
+                // Files beside the shown folders are offered as items, as in any opened folder.
+                if (rootContainer.Children != null)
+                    ApplySelectedContainer(rootContainer);
             }
         }
 

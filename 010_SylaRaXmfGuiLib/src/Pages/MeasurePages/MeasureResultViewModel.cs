@@ -214,22 +214,24 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
       // Series are matched by Tag, which the Show* methods set to the item's Identification. The
       // value-name line series and the per-name column series have no Tag, so they are never
       // matched.
-      var split = PlotModel.Series.FirstOrDefault(s => (s.Tag as string) == item.Identification);
-      if (split == null)
+      var splits = PlotModel.Series.Where(s => (s.Tag as string) == item.Identification).ToList();
+      if (!splits.Any())
         return;
 
-      PlotModel.Series.Remove(split);
+      foreach (var split in splits)
+        PlotModel.Series.Remove(split);
       PlotModel.InvalidatePlot(true);
     }
 
     private void TableViewModelOnMeasurementRenamed(object sender, IMeasurementItem measurementItem)
     {
-      var renamedSeries = PlotModel.Series.FirstOrDefault(s => (s.Tag as string) == measurementItem.Identification);
-      if (renamedSeries == null)
+      var renamedSeries = PlotModel.Series.Where(s => (s.Tag as string) == measurementItem.Identification).ToList();
+      if (!renamedSeries.Any())
         return;
       // CreateSeriesTitle uses only the item name, so the series passed only needs to belong to
       // the item.
-      renamedSeries.Title = CreateSeriesTitle(measurementItem, measurementItem.Series.First());
+      foreach (var series in renamedSeries)
+        series.Title = CreateSeriesTitle(measurementItem, measurementItem.Series.First());
 
       PlotModel.InvalidatePlot(false);
     }

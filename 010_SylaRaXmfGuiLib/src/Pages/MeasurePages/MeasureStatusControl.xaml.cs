@@ -32,7 +32,7 @@ namespace SylaRa.Xmf.GuiLib.Pages.MeasurePages
         /// </summary>
         private static void ViewModelPropertyChangedCallback(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            var statusControl = dependencyObject as SmallMeasureControl;
+            var statusControl = dependencyObject as MeasureStatusControl;
             if (statusControl == null)
             {
                 return;
