@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -200,6 +201,20 @@ namespace SylaRa.Tests
             Assert.Equal(new[] {19.5, 20.0, 20.5}, curve.Points.Select(p => p.ValueX));
 
             Assert.Empty(new JalsavoIqDataIdImporter().Import(DataId("1", false), new List<string>()).Single().Series);
+
+            // the same where the current culture writes a decimal comma
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var german = new JalsavoIqDataIdImporter().Import(DataId("74,5", true), new List<string>()).Single();
+                Assert.Equal(74.5, german.Values.Single(v => v.Name == "60°").Value);
+                Assert.Equal(new[] {19.5, 20.0, 20.5}, german.Series.Single().Points.Select(p => p.ValueX));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -487,6 +502,41 @@ namespace SylaRa.Tests
             Assert.Equal(CheckState.Good, model.WorstState);
             Assert.Equal("Jalsavo Data Widget is not running", check.TitleText);
             Assert.Equal(1, changes);
+
+            // a check that throws stops that run only; the next one runs again
+            var failing = model.Checks.Keys.OfType<FailingCheck>().Single();
+            FailingCheck.Failing = true;
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => model.StartMonitoring());
+                model.StopMonitoring();
+            }
+            finally
+            {
+                FailingCheck.Failing = false;
+            }
+            FailingCheck.Result = CheckState.Warning;
+            model.StartMonitoring();
+            model.StopMonitoring();
+            FailingCheck.Result = CheckState.Good;
+            Assert.Equal(CheckState.Warning, model.Checks[failing]);
+            Assert.Equal(CheckState.Warning, model.WorstState);
+        }
+
+        /// <summary>A system check the type scan finds like any other; it throws while Failing is set.</summary>
+        private sealed class FailingCheck : ISystemCheck
+        {
+            public static bool Failing;
+            public static CheckState Result = CheckState.Good;
+
+            public string TitleText { get; set; }
+
+            public CheckState Check()
+            {
+                if (Failing)
+                    throw new InvalidOperationException("check failed");
+                return Result;
+            }
         }
     }
 }

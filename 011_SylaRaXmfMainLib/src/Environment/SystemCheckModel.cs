@@ -78,43 +78,48 @@ namespace SylaRa.Xmf.MainLib.Environment
 			}
 
 			_checking = true;
-			// Results are gathered first so the dictionary being enumerated is not modified during
-			// the loop.
-			var results = new Dictionary<ISystemCheck, CheckState>();
-
-			foreach (var systemCheck in _checks)
+			try
 			{
-				results.Add(systemCheck.Key, systemCheck.Key.Check());
-			}
+				// Results are gathered first so the dictionary being enumerated is not modified during
+				// the loop.
+				var results = new Dictionary<ISystemCheck, CheckState>();
 
-			bool changed = false;
-			var worst = CheckState.Unknown;
-
-			foreach (var result in results)
-			{
-				// Relies on the numeric order of CheckState, so Unknown must stay lowest and worse
-				// states higher.
-				if (result.Value > worst)
+				foreach (var systemCheck in _checks)
 				{
-					worst = result.Value;
+					results.Add(systemCheck.Key, systemCheck.Key.Check());
 				}
 
-				if (_checks[result.Key] != result.Value)
+				bool changed = false;
+				var worst = CheckState.Unknown;
+
+				foreach (var result in results)
 				{
-					changed = true;
-					_checks[result.Key] = result.Value;
+					// Relies on the numeric order of CheckState, so Unknown must stay lowest and worse
+					// states higher.
+					if (result.Value > worst)
+					{
+						worst = result.Value;
+					}
+
+					if (_checks[result.Key] != result.Value)
+					{
+						changed = true;
+						_checks[result.Key] = result.Value;
+					}
+				}
+
+				WorstState = worst;
+
+				if (changed)
+				{ 
+					RaiseStateChanged();
 				}
 			}
-
-			WorstState = worst;
-
-			if (changed)
-			{ 
-				RaiseStateChanged();
+			finally
+			{
+				// Cleared even when a check throws, so later ticks run again.
+				_checking = false;
 			}
-			// If a check throws, this line is skipped and later ticks return early because the
-			// flag stays set.
-			_checking = false;
 		}
 
 		public override void Destroy(DestroyReason reason, string details)

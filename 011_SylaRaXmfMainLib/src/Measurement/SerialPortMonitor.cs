@@ -194,7 +194,8 @@ namespace SylaRa.Xmf.MainLib.Measurement
 
             try
             {
-                tempData = _serialPort.ReadExisting();
+                // The port raising the event, which Stop() may take out of _serialPort meanwhile.
+                tempData = ((SerialPort)sender).ReadExisting();
             }
             catch (InvalidOperationException ex)
             {
@@ -251,8 +252,8 @@ namespace SylaRa.Xmf.MainLib.Measurement
                     _stopping = false;
                     return;
                 }
-                // Unhooking the handler first means no read can run against a port that is being
-                // closed or disposed.
+                // Unhooking the handler first means no new read starts against a port that is
+                // being closed or disposed.
                 _serialPort.DataReceived -= SerialPortDataReceived;
                 if (_serialPort.IsOpen)
                 {

@@ -17,8 +17,13 @@ namespace SylaRa.Xmf.MainLib.Environment.Checks
 			// Lists every process on the machine, so each call has a cost; it runs on each timer
 			// tick of the owning model.
 			Process[] processes = Process.GetProcesses();
+			var running = processes.Any(process => process.ProcessName.ToUpperInvariant().Contains("JALSAVO DATA WEDGE"));
+			foreach (var process in processes)
+			{
+				process.Dispose();
+			}
 
-			if (processes.Any(process => process.ProcessName.ToUpperInvariant().Contains("JALSAVO DATA WEDGE")))
+			if (running)
 			{
 				// Dann meckern, dass nicht gehen sollte
 				TitleText = "Jalsavo Data Widget is running - please shut down the Data Widget";

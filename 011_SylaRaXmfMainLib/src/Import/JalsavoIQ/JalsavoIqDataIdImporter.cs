@@ -2,6 +2,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
 
     using SylaRa.Core.Extensions;
@@ -119,9 +120,9 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
 
                 if (inGonioPart)
                 {
-                    // Commas become dots before conversion, so "1,5" reads as 1.5 only where the
-                    // current culture uses a dot as its decimal mark.
-                    var yvalue = Convert.ToDouble(lineKeyValue.Value.Replace(",", "."));
+                    // Commas become dots before the invariant conversion, so "1,5" reads as 1.5
+                    // whatever the current culture.
+                    var yvalue = Convert.ToDouble(lineKeyValue.Value.Replace(",", "."), CultureInfo.InvariantCulture);
                     // Stays true only while every curve value is zero; the flag is not read
                     // afterwards.
                     isDistributionCurve = isDistributionCurve && Math.Abs(yvalue) < double.Epsilon;
@@ -130,11 +131,11 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
                     {
                         // The leading "D" is stripped and 20 added, so key "D-3,5" becomes angle
                         // 16.5.
-                        xvalue = Convert.ToDouble(lineKeyValue.Key.Substring(1).Replace(",", ".")) + 20.0;
+                        xvalue = Convert.ToDouble(lineKeyValue.Key.Substring(1).Replace(",", "."), CultureInfo.InvariantCulture) + 20.0;
                     }
                     else
                     {
-                        xvalue = Convert.ToDouble(lineKeyValue.Key.Replace(",", ".")) + 20.0;
+                        xvalue = Convert.ToDouble(lineKeyValue.Key.Replace(",", "."), CultureInfo.InvariantCulture) + 20.0;
                     }
                     gonioSeries.AddPoint(new SeriesPoint { ValueX = xvalue, ValueY = yvalue, Information = lineKeyValue.Value });
                 }
@@ -197,7 +198,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
 
             if (mapping.TargetType == typeof(double))
             {
-                return Convert.ToDouble(value.Replace(",", "."));
+                return Convert.ToDouble(value.Replace(",", "."), CultureInfo.InvariantCulture);
             }
 
             if (mapping.TargetType == typeof(int))

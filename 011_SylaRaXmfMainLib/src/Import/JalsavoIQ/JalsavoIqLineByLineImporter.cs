@@ -112,10 +112,10 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
         private void AddPoints(IReadOnlyList<double> points, IMeasurementSeries series)
         {
             // Example: a central diode of 150 gives offset 9, so the first angle, 16.01, takes
-            // points[9]. An offset of zero or below yields no curve at all.
+            // points[9]. An offset below zero yields no curve at all.
             var offset = _centralDiode - CentralDiodeIndex;
 
-            if (offset <= 0) return;
+            if (offset < 0) return;
 
             for (var j = 0; j < _jalsavoIqAngles.Length; j++)
             {
@@ -127,8 +127,8 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
 
                 var value = points[i];
                 var ageText = "Angle " + _jalsavoIqAngles[j].ToString("F2", CultureInfo.InvariantCulture);
-                // Always zero here, so every label reads "(CDiode + 0)".
-                var deviation = 0;
+                // The diode's distance from the central diode, which sits at angle index 141.
+                var deviation = j - CentralDiodeIndex;
                 var deviationText = deviation >= 0 ? "+ " + deviation : "- " + -deviation;
                 var information = ageText + "° (CDiode " + deviationText + ")";
 
@@ -158,7 +158,7 @@ namespace SylaRa.Xmf.MainLib.Import.JalsavoIQ
 
                 // Parsed once for every line, whatever its field. Text fields ignore the result;
                 // numeric fields record 0 when the text does not parse.
-                if (!double.TryParse(line, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out angleValue))
+                if (!double.TryParse(line, NumberStyles.Float, CultureInfo.InvariantCulture, out angleValue))
                 {
                     angleValue = 0;
                 }
