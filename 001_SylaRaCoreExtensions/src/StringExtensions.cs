@@ -221,9 +221,8 @@ namespace SylaRa.Core.Extensions
             }
             int cr = source.IndexOf("\r", StringComparison.InvariantCultureIgnoreCase);
             int nl = source.IndexOf("\n", StringComparison.InvariantCultureIgnoreCase);
-            // Uses the earlier of CR and LF; when CR is found but LF is not, nl is -1 and the CR
-            // is ignored, so "a\rb" yields null.
-            int index = cr >= 0 && cr < nl ? cr : nl >= 0 ? nl : -1;
+            // Uses the earlier of CR and LF; a CR without any LF counts too, so "a\rb" yields "a".
+            int index = cr >= 0 && (cr < nl || nl < 0) ? cr : nl >= 0 ? nl : -1;
 
             // Returns null rather than the whole text when no line break is found, including for
             // single-line input.
@@ -244,7 +243,7 @@ namespace SylaRa.Core.Extensions
             int cr = source.IndexOf("\r", StringComparison.InvariantCultureIgnoreCase);
             int nl = source.IndexOf("\n", StringComparison.InvariantCultureIgnoreCase);
             // Same break search as GetFirstLine, so both methods split at the same position.
-            int index = cr >= 0 && cr < nl ? cr : nl >= 0 ? nl : -1;
+            int index = cr >= 0 && (cr < nl || nl < 0) ? cr : nl >= 0 ? nl : -1;
 
             // The substring keeps the break character; TrimStart with an empty array trims
             // whitespace, which removes the CR and LF too.

@@ -212,9 +212,8 @@ namespace SylaRa.Core.Extensions.Helper
                 DateTime fromEpoch = new DateTime(1970, 1, 1, 0, 0, 0);
                 fromEpoch = fromEpoch.AddSeconds(signatureOffset);
 
-                // Only whole hours of the local offset are added, so zones with half-hour offsets
-                // lose the extra minutes.
-                fromEpoch = fromEpoch.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(fromEpoch).Hours);
+                // The whole local offset is added, minutes included.
+                fromEpoch = fromEpoch.Add(TimeZone.CurrentTimeZone.GetUtcOffset(fromEpoch));
 
                 return fromEpoch;
             }
